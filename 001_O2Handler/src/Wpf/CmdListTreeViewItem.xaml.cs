@@ -1,0 +1,26 @@
+using System.Windows;
+using System.Windows.Controls;
+using FrozenLib;
+using FrozenLib.IO;
+using FrozenLib.Wpf;
+using O2Handler.Wpf.Common;
+using O2Lib;
+
+namespace O2Handler.Wpf
+{
+	public partial class CmdListTreeViewItem : UserControl
+	{
+		/// <summary>
+		/// The node is held by the icon control, and Node reads it back from there rather than
+		/// keeping a second copy.
+		/// </summary>
+		public CmdListTreeViewItem(INode node, string text)
+		{
+			InitializeComponent();
+			nodeIcon.Node = node;
+			nodeText.Text = text;
+		}
+
+		public INode Node { get { return nodeIcon.Node; } }
+	}
+}
