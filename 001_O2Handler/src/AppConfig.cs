@@ -4,7 +4,6 @@ using System.Windows.Input;
 
 using FrozenLib;
 using FrozenLib.IO;
-using FrozenLib.Resources;
 using FrozenLib.Threading;
 using O2Handler.Components.KeyCommands;
 using O2Handler.Configs;

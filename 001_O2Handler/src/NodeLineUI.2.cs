@@ -4,20 +4,11 @@ using System.Windows.Controls;
 using FrozenLib;
 using FrozenLib.Model.UIModel;
 using FrozenLib.Threading;
-using FrozenLib.Windows.Native;
 using FrozenLib.Wpf;
-using FrozenLib.Wpf.CompositeControls;
-using O2Handler.Wpf.TextQuery.DetailInfoTexts;
 using O2Lib;
 using O2Lib.Components;
-using O2Lib.Wpf.Common;
-using O2Lib.Wpf.TextQuery;
-using M=O2Lib.NodeMetaIcons.IDef;
-using O2Lib.Wpf.TextQuery.Inlines;
-using FrozenLib.Windows.WindowsShell;
 using O2Handler.Wpf.Common;
 using O2Handler.Wpf.PreviewUIs;
-using FolderPreviewLogic = O2Lib.Components.Finder.FolderPreviewLogic<O2Handler.INodePreviewUI>;
 using FinderResultList = FrozenLib.Model.UIModel.IListUI<O2Lib.FinderResult>;
 
 namespace O2Handler
@@ -57,5 +48,21 @@ namespace O2Handler
 	{
 		void SetSelected(bool value);
 		UIElement Element { get; }
+	}
+
+	/// <summary>
+	/// The loaders that the node properties NodeLineUILoader, NodePreviewUILoader and
+	/// FolderPreviewUILoader hold.
+	/// </summary>
+	public interface INodeLineUILoader : IUILoader<EmptyType, INodeLineUI>
+	{
+	}
+
+	public interface INodePreviewUILoader : IUILoader<NodePreviewUISize, INodePreviewUI>
+	{
+	}
+
+	public interface IFolderPreviewUILoader : IUILoader<EmptyType, IFolderPreviewUI>
+	{
 	}
 }

@@ -117,7 +117,7 @@ namespace O2Handler
 		{
 			foreach (INode linkNode in resolver.GetLinkChain(node, LinkLevels.Link))
 			{
-				if (Thumbnail.TryGetValue(node, out value))
+				if (Thumbnail.TryGetValue(linkNode, out value))
 				{
 					if (value == null) break;
 					return true;

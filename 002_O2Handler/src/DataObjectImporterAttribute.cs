@@ -1,6 +1,5 @@
 using System;
 using FrozenLib;
-using FrozenLib.DataModel;
 
 namespace O2Handler
 {

@@ -2,7 +2,6 @@ using System;
 using O2Lib;
 using System.Text.RegularExpressions;
 using FrozenLib;
-using FrozenLib.DataModel;
 
 namespace O2Handler
 {

@@ -1,11 +1,6 @@
 using O2Lib;
-using O2Lib.Functions;
 using O2Handler.Components;
 using O2Handler.Namespaces;
-using O2Lib.Components.UI;
-using O2Lib.ContentModels;
-using O2Lib.DocumentModel;
-using O2Lib.StateModel;
 
 namespace O2Handler
 {

@@ -1,6 +1,5 @@
 using System;
 using FrozenLib;
-using FrozenLib.Framework;
 using FrozenLib.Framework.ExtensionModule;
 
 namespace O2Lib{

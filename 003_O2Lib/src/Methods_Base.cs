@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using FrozenLib.Threading;
 using FrozenLib;
-using FrozenLib.Reflection;
 using System.Reflection;
 
 namespace O2Lib

@@ -35,6 +35,13 @@ namespace O2Lib {
 		}
 
 		/// <summary>
+		/// Without sub ids.
+		/// </summary>
+		public NodeId(NodeId parent, string name)
+			: this(parent, name, null) {
+		}
+
+		/// <summary>
 		/// 名前のみで作成。親無し。
 		/// </summary>
 		public static NodeId Create(string name) {

@@ -1,7 +1,6 @@
 using System;
 using FrozenLib;
 using FrozenLib.Collections;
-using FrozenLib.Xml;
 
 namespace O2Lib {
 	/// <summary>

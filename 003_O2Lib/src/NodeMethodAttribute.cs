@@ -11,6 +11,14 @@ namespace O2Lib
         private NodeMethodModes methodMode;
         private string name;
 
+        /// <summary>
+        /// A method run on the calling thread, named after itself.
+        /// </summary>
+        public NodeMethodAttribute()
+            : this(NodeMethodModes.SyncMethod, null)
+        {
+        }
+
         public NodeMethodAttribute(NodeMethodModes mode)
             : this(mode, null)
         {

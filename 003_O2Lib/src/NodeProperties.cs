@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using FrozenLib;
-using FrozenLib.Windows;
 using FrozenLib.IO;
 using System.Reflection;
 using System.Net;

@@ -7,12 +7,9 @@ using System.Text.RegularExpressions;
 using FrozenLib;
 using FrozenLib.Collections;
 using FrozenLib.Eval;
-using FrozenLib.Eval.FunctionModules;
 using FrozenLib.Threading;
 using O2Lib.Components;
 using O2Lib.Namespaces;
-using O2Lib.NodeMethodModules;
-using O2Lib.NodePropertyModules;
 
 namespace O2Lib
 {
@@ -372,6 +369,14 @@ namespace O2Lib
 		{
 			INodeMethod[] methods = GetLinkMethods(node, name, arguments).ToArray();
 			return OneByOneNodeMethods.Create(methods, bg);
+		}
+
+		/// <summary>
+		/// The method with no arguments.
+		/// </summary>
+		public INodeMethod ResolveMethod(INode node, string name)
+		{
+			return ResolveMethod(node, name, new INode[0][]);
 		}
 
 		public INodeMethod ResolveMethod(INode[] nodes, NodeMethods.Def def, INode[][] arguments)

@@ -21,6 +21,26 @@ namespace O2Lib
 		/// Listed last, so its numeric value is the highest.
 		/// </summary>
 		None,
+
+		// Other names used across the parts for the levels above (same value, same meaning).
+		FulltextSearch = Light,		// offered for folders searched through with the current one
+		UnderFolderMax1 = Light,	// the shallow levels: at most Light
+		NameSearch = Normal,		// folders whose nodes are searched by name
+		Base = Normal,				// plain folders (command-database and local folders)
+		Folder = Normal,			// a content node with its own child list
+		FromRoot = Heavy,			// folders entered but not searched from above
+		Hidden = Heavy,				// hidden local folders
+		Many = Heavy,				// a content root: many nodes, read on demand
+		Link = Heavy,				// a command that must be bound: entered through its bind node
+		NonFolder = None,			// not a folder
+		Command = None,				// command-database nodes and local files
+		File = None,				// local files
+		NodeExists = None,			// a content node without children
+
+		/// <summary>
+		/// A level shown blank in the command list; above None, so never searched.
+		/// </summary>
+		Disable = None + 1,
 	}
 
 	/// <summary>
@@ -89,6 +109,23 @@ namespace O2Lib
 
 		MethodFactory,
 		Link,
+
+		// Other names used across the parts (same value as the mode that runs the method the
+		// way its body needs).
+		Auto = SyncMethod,			// Exit, ShowConfigWindow: windows, on the main thread
+		Default = SyncMethod,
+		None = SyncMethod,			// command-database windows
+		CanDo = SyncMethod,			// activating or closing a window
+		Simple = SyncMethod,
+		Normal = SyncMethod,		// toggling the command-line window
+		Basic = SyncMethod,			// the clipboard needs the main (STA) thread
+		RunCurrent = SyncMethod,	// runs on the calling thread (shell execute, file creation)
+		Open = AsyncMethod,			// used only combined: Open | Delete, Open | Root
+		Delete = AsyncActionFactory,// Open | Delete: an Action made now, run in the background
+		Menu = MethodFactory,		// returns an INodeMethod
+		FolderAndNodes = MethodFactory,
+		Root = Link,				// Open | Root: returns a NodeId
+		OpenCurrent = Link,			// returns the NodeId to open
 	}
 
 	/// <summary>
@@ -111,6 +148,20 @@ namespace O2Lib
 		Pure,
 		Normal,
 		Heavy,
+
+		// Other names used across the parts (same value, same meaning). A link is followed when
+		// its level is at most the level asked for.
+		PureLink = Pure,
+		Plain = Normal,				// the usual level of a command (the default in the command list)
+		Base = Normal,
+		Source = Normal,			// a command's link to its source, or a bind node
+		Link = Normal,				// asked for when following ordinary links
+		Flat = Heavy,				// a command whose target is not referred to for its properties
+		High = Heavy,				// a command made from a heavy verb
+		Content = Heavy,			// a file's link to its content
+		Value = Heavy,
+		Shortcut = Heavy,			// asked for after Link, to see whether a link remains
+		None = Heavy,				// a URI's link to its content
 	}
 
 	public delegate void NodeModifiedEventHandler(object sender, NodeModifiedEventArgs e);
@@ -133,6 +184,14 @@ namespace O2Lib
 	public interface ISubNodeLookupByNameId
 	{
 		INode GetSubNodeByName(string name, DateTime time);
+	}
+
+	/// <summary>
+	/// Marks a node whose lookup by the name in an id also finds a sub node by its name, so the
+	/// folder need not be scanned.
+	/// </summary>
+	public interface ISubNodeLookupByName : ISubNodeLookupByNameId
+	{
 	}
 
 	public interface INodeFolder

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using FrozenLib.Serialization;
 
 namespace O2Lib
 {

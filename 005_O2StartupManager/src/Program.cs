@@ -1,5 +1,4 @@
 using System;
-using FrozenLib.Framework;
 using FrozenLib.Framework.AppServer;
 
 namespace O2StartupManager

@@ -2,7 +2,7 @@ using FrozenLib;
 using FrozenLib.Threading;
 using FrozenLib.Threading.WorkFlowTasks;
 using O2Lib;
-using O2Lib.NodeProperties;
+using static O2Lib.NodeProperties;
 using System;
 using System.Collections.Generic;
 

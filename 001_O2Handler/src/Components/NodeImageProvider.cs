@@ -4,16 +4,10 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using FrozenLib;
 using FrozenLib.Threading;
-using FrozenLib.Windows;
 using FrozenLib.Wpf;
-using FrozenLib.Wpf.CompositeControls;
-using FrozenLib.Wpf.Native;
 using O2Handler.Wpf.Common;
 using O2Lib;
 using O2Lib.Components;
-using O2Lib.Components.Common;
-using O2Lib.Wpf;
-using O2Lib.Wpf.Common;
 using P = O2Lib.NodeProperties.IDef;
 
 namespace O2Handler.Components

@@ -1,7 +1,7 @@
 using FrozenLib.Collections;
 using FrozenLib.Threading;
 using O2Lib;
-using O2Lib.NodeProperties;
+using static O2Lib.NodeProperties;
 using System.Windows.Media;
 
 namespace O2Handler.Components

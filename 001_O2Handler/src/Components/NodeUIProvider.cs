@@ -2,7 +2,7 @@ using FrozenLib;
 using FrozenLib.Threading;
 using O2Lib;
 using O2Lib.Components;
-using O2Lib.NodeProperties;
+using static O2Lib.NodeProperties;
 using System;
 
 namespace O2Handler.Components
@@ -64,7 +64,7 @@ namespace O2Handler.Components
 						callback( value.Value );
 					}
 					this.bg.Owner.WorkEnd();
-				});
+				}, WorkLevel.Normal );
 
 				cancel.AddCallback( task.Cancel );
 			}, WorkLevel.BG );

@@ -8,25 +8,12 @@ using FrozenLib.IO;
 using FrozenLib.Collections;
 using FrozenLib.Model.UIModel;
 using FrozenLib.Threading;
-using FrozenLib.Windows;
 using FrozenLib.Wpf;
-using FrozenLib.Wpf.UIModels;
 using O2Handler.Components;
 using O2Handler.Wpf.PreviewUIs;
-using O2Handler.Wpf.TextQuery;
-using O2Handler.Wpf.TextQuery.DetailInfoTexts;
 using O2Lib;
 using O2Lib.Components;
-using O2Lib.Components.TextQuery;
-using O2Lib.Wpf.TextQuery;
 using o=O2Lib.NodeProperties;
-using p=O2Lib.FinderParameters;
-using m=O2Lib.FinderMetaProperties;
-using c=FrozenLib.Windows.Native.ClipboardOperation;
-using ni=O2Handler.NodeImages;
-using FrozenLib.Wpf.Native;
-using FrozenLib.Windows.Native;
-using FrozenLib.Wpf.CompositeControls;
 
 using HttpUtility = System.Web.HttpUtility;
 

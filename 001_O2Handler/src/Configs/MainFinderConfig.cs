@@ -1,6 +1,7 @@
 using System;
 
 using O2Lib;
+using NodeSelectors = O2Lib.NodeSelectors;
 
 namespace O2Handler.Configs
 {

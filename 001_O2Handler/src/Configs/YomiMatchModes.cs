@@ -2,10 +2,6 @@ using System.Windows;
 using Microsoft.Win32;
 using FrozenLib;
 using O2Handler;
-using O2Handler.Classes;
-using O2Handler.Windows.ControlsUI;
-using O2Handler.CardManager;
-using O2Lib.Parsers;
 namespace O2Handler.Configs
 {
 	/// <summary>

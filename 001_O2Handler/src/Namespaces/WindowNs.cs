@@ -5,8 +5,8 @@ using System.Diagnostics;
 using System.Windows.Media.Imaging;
 using FrozenLib.Windows.Win32;
 using O2Lib;
-using O2Lib.NodeProperties;
-using O2Lib.NodeMethods;
+using static O2Lib.NodeProperties;
+using static O2Lib.NodeMethods;
 using O2Lib.Components;
 
 namespace O2Handler.Namespaces
@@ -75,6 +75,17 @@ namespace O2Handler.Namespaces
         private readonly WindowHandle window;
 
         public WindowHandle Window { get { return window; } }
+
+        /// <summary>
+        /// The id name is the window handle as a decimal number, which GetSubNodeByName parses
+        /// back; the name is the window title.
+        /// </summary>
+        public WindowNode(WindowNs ns, WindowHandle window)
+            : base(ns.Id, window.Handle.ToInt64().ToString(), window.Text)
+        {
+            this.ns = ns;
+            this.window = window;
+        }
 
         [NodeProperty]
         protected object Group

@@ -1,7 +1,6 @@
 using FrozenLib;
 using FrozenLib.Collections;
 using FrozenLib.Threading;
-using FrozenLib.Windows.Interop;
 using FrozenLib.Windows.Shell;
 using O2Lib;
 using O2Lib.Threading;

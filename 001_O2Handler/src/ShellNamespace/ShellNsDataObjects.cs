@@ -1,6 +1,6 @@
 using System;
 using O2Lib;
-using O2Lib.NodeProperties;
+using static O2Lib.NodeProperties;
 using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Controls;

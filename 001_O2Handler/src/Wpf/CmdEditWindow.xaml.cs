@@ -22,7 +22,7 @@ namespace O2Handler.Wpf
 			ComboBoxHelper<ComboBoxHelper_CmdLinkLevels, LinkLevels>.Apply(comboBox_LinkLevel);
 			LabelUtility.ApplyTarget(this);
 			// Input starts with the IME off.
-			this.SetInitalImeState(InputMethodState.Off);
+			O2ControlUtility.SetInitalImeState(this, InputMethodState.Off);
 			new ImeDisplayHelper(this);
 			new WindowIntoScreenHelper(this);
 		}

@@ -16,9 +16,7 @@ using O2Lib;
 using O2Lib.UI.Controls;
 using O2Lib.Components;
 using O2Lib.UI;
-using O2Lib.Logs;
 using O2Handler.Wpf.Common;
-using O2Handler.Wpf.O2Controls;
 using O2Handler.Components;
 
 namespace O2Handler.Wpf {

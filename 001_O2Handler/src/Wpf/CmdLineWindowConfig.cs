@@ -9,30 +9,17 @@ using FrozenLib.Collections;
 using FrozenLib.IO;
 using FrozenLib.IO.SerializableTypes;
 using FrozenLib.Model.UIModel;
-using FrozenLib.Windows;
-using FrozenLib.Windows.Native;
 using FrozenLib.Wpf;
-using FrozenLib.Wpf.CompositeControls;
-using FrozenLib.Wpf.DataBinding;
-using FrozenLib.Wpf.Effects;
-using FrozenLib.Wpf.Native;
-using FrozenLib.Wpf.UIModels;
 using O2Handler.Components;
 using O2Handler.Wpf.PreviewUIs;
-using O2Handler.Wpf.TextQuery;
 using O2Handler.Windows.Native;
-using O2Handler.Wpf.Controls;
 using O2Handler.Wpf.Common;
-using FolderPreviewLogic = O2Lib.Components.Finder.FolderPreviewLogic<O2Handler.INodePreviewUI>;
-using O2Lib.Components.TextQuery;
 using O2Lib;
 using O2Handler.Components.KeyCommands;
-using FrozenLib.Wpf.UIModels.Native;
 
 namespace O2Handler.Wpf
 {
 	using O=NodeProperties;
-	using PRI=ModelTypeBase.PRI;
 
 	/// <summary>
 	/// Settings for the command-line window. The setters reject out-of-range values, but MinWidth

@@ -4,13 +4,9 @@ using O2Lib;
 using O2Lib.Components;
 using O2Lib.ObjectModel;
 using FrozenLib;
-using FrozenLib.Windows.Forms;
 using FrozenLib.Threading;
 using FrozenLib.Collections;
-using O2Lib.Mvp;
 using O2Lib.Threading;
-using NativeMethods=FrozenLib.Windows.NativeMethods;
-using NativeImports=FrozenLib.Windows.NativeImports;
 using FrozenLib.Windows.Shell;
 
 namespace O2Handler.Wpf

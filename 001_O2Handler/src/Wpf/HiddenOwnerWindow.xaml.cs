@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using FrozenLib.Wpf.MarkupExtensions;
 
 namespace O2Handler.Wpf
 {

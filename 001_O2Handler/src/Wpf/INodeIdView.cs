@@ -1,6 +1,5 @@
 using System;
 using System.Windows;
-using FrozenLib.PropertyMonitor;
 using FrozenLib.Wpf;
 using O2Lib;
 

@@ -1,5 +1,4 @@
 using System.Windows;
-using FrozenLib.PropertyMonitor;
 using FrozenLib.Wpf;
 using O2Lib;
 

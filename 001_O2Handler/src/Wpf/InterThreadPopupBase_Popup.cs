@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using FrozenLib.Threading;
-using FrozenLib.Windows.Interop;
 
 namespace O2Handler.Wpf
 {

@@ -1,4 +1,3 @@
-using FrozenLib.Forms;
 using FrozenLib.Wpf;
 using System;
 using System.Windows;

@@ -6,7 +6,6 @@ using FrozenLib.Windows.Shell;
 using FrozenLib.Windows.Win32;
 using O2Lib;
 using O2Handler.Components;
-using O2Handler.Components.ComObjects;
 
 namespace O2Handler.Wpf
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using FrozenLib;
 using FrozenLib.IO;
-using FrozenLib.Win32;
 using O2Lib;
 
 namespace O2Handler.CommandDatabase

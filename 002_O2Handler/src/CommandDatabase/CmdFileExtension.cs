@@ -1,10 +1,7 @@
 using System;
 using System.Xml.Serialization;
-using FrozenLib.Framework;
 using FrozenLib.IO;
 using O2Lib;
-using O2Lib.StateModel;
-using O2Lib.StateModel.Environment;
 using System.Text.RegularExpressions;
 
 namespace O2Handler.CommandDatabase

@@ -4,7 +4,6 @@ using System.Linq;
 using FrozenLib;
 using System.IO;
 using FrozenLib.IO;
-using O2Lib.StateModel;
 using O2Lib;
 using FrozenLib.Framework.ExtensionModule;
 using FrozenLib.Collections;

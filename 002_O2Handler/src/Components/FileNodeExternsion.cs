@@ -62,7 +62,7 @@ namespace O2Handler.Components
             }
 
             var fileCmd = new CmdInfoPick(new CmdInfo(node.Name, node.Id), "ファイル");
-            return new CmdInfoPicking(cmd, fileCmd);
+            return new CmdInfoPicking(new CmdInfoPick[] { cmd, fileCmd });
         }
 
         private LocalPath ToFilePath(INode node)

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using O2Lib;
 using System.Xml.Linq;
-using FrozenLib.Framework.XmlSerialize;
 using FrozenLib.IO;
 using O2Handler.Namespaces;
 

@@ -1,10 +1,7 @@
 using System;
-using O2Lib.DataObjectModel;
 using O2Lib;
 using System.Windows;
-using FrozenLib.Framework;
 using FrozenLib.IO;
-using O2Lib.StateModel;
 
 namespace O2Handler.ContentNamespace
 {

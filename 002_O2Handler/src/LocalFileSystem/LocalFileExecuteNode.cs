@@ -59,7 +59,7 @@ namespace O2Handler.LocalFileSystem
 			{
 				if (isMustBind)
 				{
-					return Namespaces.InputBindNs.ToBindNodeId(Id);
+					return O2Lib.Namespaces.InputBindNs.ToBindNodeId(Id);
 				}
 				return null;
 			}

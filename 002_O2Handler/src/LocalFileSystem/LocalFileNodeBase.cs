@@ -5,6 +5,7 @@ using System.Linq;
 using System.Diagnostics;
 using O2Lib;
 using System.Diagnostics.CodeAnalysis;
+using FrozenLib.Collections;
 using FrozenLib.IO;
 using O2Handler;
 

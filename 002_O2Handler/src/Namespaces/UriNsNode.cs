@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Diagnostics;
 using O2Handler.ContentNamespace;
 using O2Lib;

@@ -3,10 +3,7 @@ using System.Collections.Generic;
 using System.Data.Common;
 using System.Runtime.InteropServices;
 using O2Lib;
-using FrozenLib.Framework.XmlSerialize;
 using FrozenLib.IO;
-using O2Lib.Components.UI;
-using O2Lib.DataObjectModel;
 using O2Handler.LocalFileSystem;
 using System.Collections;
 
@@ -67,8 +64,6 @@ namespace O2Handler.Namespaces
             this.AddVariable("O2ExeFolder", (string)exePath);
             this.AddVariable("O2ResourceFolder", (string)exePath["res"]);
             this.AddVariable("O2Root", (string)exePath.Root);
-            // This adds a second node with the same name and value.
-            this.AddVariable("O2Root", (string)exePath.Root);
 
             // Pointer size in bits: "x86-32" in a 32-bit process, "x86-64" in a 64-bit one.
             this.AddVariable("Architecture", "x86-" + (Marshal.SizeOf(typeof(IntPtr)) * 8));
@@ -93,7 +88,7 @@ namespace O2Handler.Namespaces
         }
     }
 
-    public class EnviromentVariablesNode : VariableFolderBase, ISubNodeLookupByName
+    public class EnviromentVariablesNode : VariableFolderBase, ISubNodeLookupByName, ISubNodeLookupByNameId
     {
         public EnviromentVariablesNode(NodeId parent)
             : base(parent, null, "Env")

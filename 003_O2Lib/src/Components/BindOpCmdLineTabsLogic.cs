@@ -1,7 +1,6 @@
 namespace O2Lib.Components
 {
     using FrozenLib;
-    using FrozenLib.Components;
     using FrozenLib.Threading;
     using O2Lib.NodeSelectors;
     using O2Lib.Namespaces;
@@ -314,7 +313,7 @@ namespace O2Lib.Components
             CmdLinePart.TemporaryFinder = SortFinder.CreateByProperty(CmdLinePart.CurrentFinder, NodeProperties.LastModified, (l, r) => DateTime.Compare(r, l));
             // An explicit reload is issued only for shallow targets at or below UnderFolderMax1;
             // setting TemporaryFinder has already started a new find.
-            if (CmdLinePart.Target.FolderLevel <= FolderLevel.UnderFolderMax1)
+            if (CmdLinePart.Target.FolderLevel <= FolderLevels.UnderFolderMax1)
             {
                 CmdLinePart.Reload();
             }

@@ -4,7 +4,6 @@ using System.Diagnostics;
 
 using FrozenLib;
 using FrozenLib.Collections;
-using FrozenLib.Framework;
 using FrozenLib.Framework.ExtensionModule;
 
 namespace O2Lib.Components{

@@ -1,7 +1,6 @@
 using System;
 using FrozenLib;
 using FrozenLib.IO;
-using FrozenLib.Xml;
 
 namespace O2Lib.Components {
 	/// <summary>

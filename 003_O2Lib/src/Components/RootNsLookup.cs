@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using FrozenLib;
 using FrozenLib.Framework.ExtensionModule;
-using FrozenLib.Linq;
 using FrozenLib.Threading;
 
 namespace O2Lib.Components

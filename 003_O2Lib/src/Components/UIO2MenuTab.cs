@@ -37,6 +37,30 @@ namespace O2Lib.Components
         SelectedKeywordOrActivePartNodes,
         FirstPartAndKeyword,
         OpCmdLine,
+
+        // Other names used across the parts (same value, same meaning). The key-command table
+        // combines Nothing, Subject, Selection, InputText and ClipboardText with |, so those
+        // carry the bits that give the mode meant: Subject | Selection = Target,
+        // Subject | InputText = TargetAndNodes, Subject | ClipboardText =
+        // SelectedKeywordOrActivePartNodes, Selection | ClipboardText = FirstPartAndKeyword.
+        Nothing = None,
+        Default = None,
+        Subject = AllPartsNodes,
+        Selection = ActivePartNodes,
+        InputText = TargetAndKeyword,
+        ClipboardText = SelectedKeyword,
+        AppendOrOpen = AllPartsNodes,
+        Reference = ActivePartNodes,
+        HitList = AllPartsNodes,
+        PerfectHitList = ActivePartNodes,
+        Targets = Target,
+        TargetsWithAll = TargetAndKeyword,
+        TargetsWithPerfect = TargetAndNodes,
+        AllKeywords = AllPartsKeyword,
+        Keywords = ActivePartKeyword,
+        SelectedKeywordIfNotExistsPerfectHitList = SelectedKeywordOrActivePartNodes,
+        FirstKeywordWithOthers = FirstPartAndKeyword,
+        Begin = OpCmdLine,
     }
 
     public enum CmdRecordModes
@@ -46,6 +70,14 @@ namespace O2Lib.Components
 
         Enter,
         Remove,
+
+        // Other names used across the parts (same value, same meaning).
+        Dont = None,
+        NonRecord = None,
+        Default = None,
+        Record = Invoke,
+        Save = Invoke,
+        Execute = Invoke,
     }
 
     /// <summary>

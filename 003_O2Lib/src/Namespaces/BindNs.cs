@@ -2,8 +2,6 @@ using System;
 using System.Linq;
 using FrozenLib;
 using FrozenLib.Collections;
-using FrozenLib.Components;
-using FrozenLib.Framework;
 
 namespace O2Lib.Namespaces{
 	/// <summary>

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using FrozenLib;
-using FrozenLib.Framework;
 using FrozenLib.Collections;
 
 namespace O2Lib.NodeSelectors{

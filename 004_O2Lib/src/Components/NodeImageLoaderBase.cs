@@ -35,7 +35,7 @@ namespace O2Lib.Components
         /// thread's work count raised.
         /// </summary>
         public ICancelable Query(IMainThread main, INode node, Size size, Action<ImageSource> callback,
-            QueryCacheOptions cacheOption)
+            QueryCacheOptions cacheOption = QueryCacheOptions.CacheOrLoad)
         {
             if (main == null)
                 throw new ArgumentNullException("main");

@@ -8,6 +8,11 @@ namespace O2Lib.Components {
 		CacheOrLoad = 0,
 		CacheAndLoad = 1,
 		LoadOnly = 2,
+
+		/// <summary>
+		/// Another name for CacheOrLoad: a cached value is used, otherwise it is loaded.
+		/// </summary>
+		UseCache = CacheOrLoad,
 	}
 
 	public delegate void QueryProeprtyCallback<T>(NullT<T> value, bool isCompleted);

@@ -3,8 +3,6 @@ using System.Linq;
 using System.Text;
 using System.Windows;
 using FrozenLib;
-using FrozenLib.Linq;
-using FrozenLib.Reflection;
 using O2Lib;
 using O2Lib.Components;
 

@@ -1,11 +1,10 @@
 using System;
 using O2Lib;
-using O2Lib.NodeProperties;
+using static O2Lib.NodeProperties;
 using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Controls;
 using FrozenLib;
-using FrozenLib.Windows;
 using FrozenLib.Windows.Shell;
 using O2Handler.Components.DataObjects;
 using O2Handler.Namespaces;

@@ -1,15 +1,10 @@
 using System.Collections.Generic;
 using FrozenLib;
-using FrozenLib.Wpf.Native;
 using O2Lib;
 using O2Lib.Components;
-using O2Lib.Components.KeyCommandList;
-using O2Lib.Wpf.Native;
 using M = O2Handler.Windows.Native.KeyUtility;
 using FrozenLib.Threading;
-using O2Lib.Components.Commands;
 using System.Windows;
-using O2Lib.Components.TextQuery;
 
 namespace O2Handler.Components.KeyCommands
 {

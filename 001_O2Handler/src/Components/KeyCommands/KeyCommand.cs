@@ -6,8 +6,7 @@ using FrozenLib;
 
 namespace O2Handler.Components.KeyCommands {
 	/// <summary>
-	/// Pairs a key trigger with what it runs; ToXml stores the verb and arguments mode but not the
-	/// record mode.
+	/// Pairs a key trigger with what it runs; ToXml stores the verb, arguments mode and record mode.
 	/// </summary>
 	public struct KeyCommand {
 		private KeyExecute execute;
@@ -20,7 +19,7 @@ namespace O2Handler.Components.KeyCommands {
 			this.execute = execute;
 		}
 		public KeyCommandXml ToXml() {
-			return new KeyCommandXml { Trigger = Trigger, Verb = Execute.Verb.ToXml(), ArgumentsMode = Execute.ArgumentsMode };
+			return new KeyCommandXml { Trigger = Trigger, Verb = Execute.Verb.ToXml(), ArgumentsMode = Execute.ArgumentsMode, CmdRecordMode = Execute.CmdRecordMode };
 		}
 	}
 	/// <summary>

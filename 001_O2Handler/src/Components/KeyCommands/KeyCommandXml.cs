@@ -3,7 +3,7 @@ using FrozenLib;
 using O2Lib;
 using O2Lib.UI;
 using O2Lib.Components;
-using O2Lib.NodeMethods;
+using static O2Lib.NodeMethods;
 using O2Handler.LocalFileSystem;
 
 namespace O2Handler.Components.KeyCommands

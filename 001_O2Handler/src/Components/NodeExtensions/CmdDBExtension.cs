@@ -19,7 +19,7 @@ namespace O2Handler.Components.NodeExtensions
 		[ExtendedNodeMethod(NodeMethodModes.Menu)]
 		public INodeMethod ShowProperty(CommandDatabase.CmdBase node, NodeResolver resolver)
 		{
-			return GetLogicMethod(node, resolver, nameof(CmdDBLogic.Edit));
+			return GetLogicMethod(node, resolver, CmdDBLogic.CmdName_EditCmd);
 		}
 
 		[ExtendedNodeMethod(NodeMethodModes.Menu)]

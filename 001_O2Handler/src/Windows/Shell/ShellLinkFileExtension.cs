@@ -1,5 +1,4 @@
 using FrozenLib.IO;
-using FrozenLib.Windows.Interop;
 using FrozenLib.Windows.Shell;
 using O2Lib;
 using System;

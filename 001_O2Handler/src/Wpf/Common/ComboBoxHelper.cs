@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using FrozenLib.Utility;
-using FrozenLib.Uri;
 using FrozenLib.IO;
 using FrozenLib.Wpf;
 using FrozenLib.Collections;

@@ -5,7 +5,6 @@ using FrozenLib.Model;
 using O2Lib.ObjectModel;
 using FrozenLib.Windows.Shell;
 using FrozenLib.Collections;
-using FrozenLib.Diagnostics;
 using FrozenLib.Threading;
 using O2Lib.Components;
 

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Media;
 using O2Lib;
 using FrozenLib.Model.UIModel;
-using FrozenLib.ObjectModel;
 using FrozenLib.Wpf;
 
 namespace O2Handler.Wpf.Common

@@ -6,13 +6,9 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using FrozenLib;
-using FrozenLib.Windows;
 using FrozenLib.Wpf;
 using O2Handler.LocalFileSystem;
 using O2Lib;
-using O2Lib.Wpf;
-using O2Lib.Wpf.NodeIdViews;
-using O2Lib.Wpf.Commands;
 using O2Handler.Wpf.Common;
 
 namespace O2Handler.Wpf.NodeIdViews

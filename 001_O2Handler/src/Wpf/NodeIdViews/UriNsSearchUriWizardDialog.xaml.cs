@@ -3,8 +3,6 @@ using System.Linq;
 using System.Text;
 using System.Windows;
 using System.Windows.Controls;
-using FrozenLib.Uri;
-using FrozenLib.Utility;
 using FrozenLib.Wpf;
 using FrozenLib.IO;
 using FrozenLib.Collections;

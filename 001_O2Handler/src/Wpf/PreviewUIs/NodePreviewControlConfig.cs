@@ -4,15 +4,8 @@ using System.Windows;
 using System.Windows.Media;
 using FrozenLib;
 using FrozenLib.Model.UIModel;
-using FrozenLib.Windows;
-using FrozenLib.Windows.Native;
 using FrozenLib.Wpf;
-using FrozenLib.Wpf.UIModels;
 using O2Lib;
-using O2Lib.Components.Finder;
-using O2Lib.Wpf.Common;
-using O2Lib.Wpf.TextQuery;
-using m = O2Lib.FinderMetaProperties;
 
 namespace O2Handler.Wpf.PreviewUIs
 {

@@ -1,3 +1,0 @@
-namespace O2Handler
-{
-}

@@ -1,0 +1,25 @@
+// Part of the stand-in for FrozenLib, the maker's library: written from its callers in this repository.
+using System;
+using System.Runtime.InteropServices;
+
+namespace FrozenLib.Windows.Win32
+{
+	public static class Win32Api
+	{
+		[Flags]
+		public enum SEM : uint
+		{
+			None = 0,
+			FailCriticalErrors = 0x0001,
+			NoGPFaultErrorBox = 0x0002,
+			NoAlignmentFaultExcept = 0x0004,
+			NoOpenFileErrorBox = 0x8000,
+		}
+
+		/// <summary>
+		/// Sets the process's error mode and returns the previous one.
+		/// </summary>
+		[DllImport("kernel32.dll")]
+		public static extern SEM SetErrorMode(SEM mode);
+	}
+}
