@@ -44,19 +44,19 @@ namespace O2StartupManager
 			// ToArray snapshots the selection, because each mode change fires item_ModeChanged,
 			// which removes the item from this list during the loop.
 			foreach (var item in items_Normal.SelectedItems.Cast<StartupItem>().ToArray())
-				item.Mode = StartupItemMode.UseO2;
+				ModifyMode(item, StartupItemMode.UseO2);
 		}
 
 		private void toNormal_Click(object sender, RoutedEventArgs e)
 		{
 			foreach (var item in items_UseO2.SelectedItems.Cast<StartupItem>().ToArray())
-				item.Mode = StartupItemMode.Normal;
+				ModifyMode(item, StartupItemMode.Normal);
 		}
 
 		private void toNormalAll_Click(object sender, RoutedEventArgs e)
 		{
 			foreach (var item in items_UseO2.Items.Cast<StartupItem>().ToArray())
-				item.Mode = StartupItemMode.Normal;
+				ModifyMode(item, StartupItemMode.Normal);
 		}
 
 		private void ModifyMode(StartupItem item, StartupItemMode mode)
