@@ -12,7 +12,7 @@ namespace O2Lib
 			if (f != null)
 				return f.GetSubNodeByName(name, time);
 
-			if (node.FolderLevel < FolderLevels.Normal)
+			if (node.FolderLevel <= FolderLevels.Normal)
 			{
 				INodeFolder subs = node.GetFolder(time);
 				if (subs != null)

@@ -9,6 +9,8 @@ namespace FrozenLib
 	/// <summary>
 	/// A data class whose DeepClone copies the whole object graph reachable through its fields.
 	/// Event handlers are not copied; strings, types and thread-bound (dispatcher) objects are shared.
+	/// Equal by value, field by field (NodeIdXml keeps its own hash code, and records are removed
+	/// by an equal copy of their ids).
 	/// </summary>
 	[Serializable]
 	public abstract class DeepCloneable<T> where T : class
@@ -16,6 +18,16 @@ namespace FrozenLib
 		public T DeepClone()
 		{
 			return (T)DeepCopy.Copy(this, new Dictionary<object, object>(ReferenceComparer.Instance));
+		}
+
+		public override bool Equals(object obj)
+		{
+			return ValueMembers.FieldsEqual(this, obj);
+		}
+
+		public override int GetHashCode()
+		{
+			return ValueMembers.FieldsHash(this);
 		}
 	}
 

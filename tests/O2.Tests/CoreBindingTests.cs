@@ -1,0 +1,52 @@
+using System;
+using System.IO;
+using O2Handler.LocalFileSystem;
+using O2Handler.Namespaces;
+using O2Lib;
+using O2Lib.Namespaces;
+using Xunit;
+
+namespace O2.Tests
+{
+	public class CoreBindingTests
+	{
+		[Fact]
+		public void BindingAnArgumentAndVariablesBuildsTheCommandLineWithoutStartingIt()
+		{
+			var dir = CoreApp.CreateTempFolder();
+			try
+			{
+				var tool = Path.Combine(dir, "tool.exe");
+				var arg = Path.Combine(dir, "my file.txt");
+				File.WriteAllText(arg, "x");
+				var resolver = CoreApp.CreateRoot().Resolver;
+
+				var info = LocalFileExecuteInfo.FromBindableStrings(BindableString.Escape(tool), "-u {$:UserName} {1}");
+				var node = resolver.GetNodeById(info.ToNodeId());
+				// Still needing its argument, it is entered through its bind node.
+				Assert.Equal(FolderLevels.Link, node.FolderLevel);
+				Assert.NotNull(NodeProperties.LinkTarget.GetValue(node));
+
+				var bound = node.Bind(resolver, new[] { resolver.GetNodeById(LocalFileRoot.FromFilePath(arg)) });
+				Assert.Equal(FolderLevels.Command, bound.FolderLevel);
+				Assert.Equal(tool + " -u " + Environment.UserName + " \"" + arg + "\"", NodeProperties.CommandLine.GetValue(bound));
+			}
+			finally
+			{
+				Directory.Delete(dir, true);
+			}
+		}
+
+		[Fact]
+		public void SearchUriWaitsForItsArgumentAndBindsTheTypedText()
+		{
+			var resolver = CoreApp.CreateRoot().Resolver;
+
+			var node = resolver.GetNodeById(UriNs.BinableUriToNodeId("http://example.com/search?q={1}"));
+			Assert.Equal(InputBindNs.ToBindNodeId(node.Id), NodeProperties.LinkTarget.GetValue(node));
+
+			var bound = node.Bind(resolver, new INode[] { new InputTextNsNode("cats") });
+			Assert.Equal(new Uri("http://example.com/search?q=cats"), NodeProperties.Uri.GetValue(bound));
+		}
+	}
+}

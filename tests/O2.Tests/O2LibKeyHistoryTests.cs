@@ -1,0 +1,108 @@
+using System;
+using System.IO;
+using System.Linq;
+using FrozenLib.Framework.ExtensionModule;
+using FrozenLib.IO;
+using FrozenLib.Threading;
+using O2Lib;
+using O2Lib.Components;
+using Xunit;
+
+namespace O2.Tests
+{
+	public class O2LibKeyHistoryTests : IDisposable
+	{
+		readonly WpfThread main = WpfThread.Create();
+		readonly NodeResolver resolver;
+		readonly StaticNode folder;
+		readonly StaticNode notepad;
+		readonly StaticNode notes;
+
+		public O2LibKeyHistoryTests()
+		{
+			ExtensionModuleAssemblies.Set(new[]
+			{
+				typeof(INode).Assembly,
+				typeof(O2Handler.AsmKeyOfCore).Assembly,
+				typeof(O2Handler.Configs.MainFinderConfig).Assembly,
+			});
+			var root = new RootNsLookup(new BGThreads(main));
+			resolver = root.Resolver;
+			// A namespace folder whose keys are remembered, holding two commands.
+			folder = new StaticNode(NodeId.Root, null, "T1Hist");
+			folder.SetFolderLevel(FolderLevels.Normal);
+			folder.SetProperty(NodeProperties.IsUseHistory, true);
+			notepad = new StaticNode(folder.Id, null, "Notepad");
+			notes = new StaticNode(folder.Id, null, "Notes");
+			folder.SetFolder(new NodeFolder(new INode[] { notepad, notes }));
+			root.AddNamespace(folder.Name, folder);
+		}
+
+		public void Dispose()
+		{
+			main.Shutdown();
+		}
+
+		[Fact]
+		public void RecordedKeyIsFoundNewestFirstAndSurvivesHistoriesFile()
+		{
+			var histories = new KeyHistories(new KeyHistoriesXml());
+			var modified = 0;
+			histories.Modified += delegate { modified++; };
+			ICmdRecorder recorder = new CmdRecorders(histories);
+			recorder.Record(folder, "no", new[] { new FinderResult(null, notes) });
+			recorder.Record(folder, "no", new[] { new FinderResult(null, notepad) });
+
+			Assert.Equal(2, modified);
+			Assert.Equal(new[] { notepad.Id, notes.Id }, Find(histories, "no"));
+			Assert.Empty(Find(histories, "not"));
+
+			var path = Path.Combine(Path.GetTempPath(), "O2LibKeyHistoryTests.xml");
+			try
+			{
+				IOUtility.SaveTo(histories.ToXml(), LocalPath.Parse(path));
+				var loaded = new KeyHistories(IOUtility.LoadFrom<KeyHistoriesXml>(LocalPath.Parse(path)));
+				Assert.Equal(new[] { notepad.Id, notes.Id }, Find(loaded, "no"));
+			}
+			finally
+			{
+				File.Delete(path);
+			}
+		}
+
+		[Fact]
+		public void RecordRulesKeepOnePickPerNodeAndUnrecordRemovesIt()
+		{
+			var histories = new KeyHistories(new KeyHistoriesXml());
+			ICmdRecorder recorder = histories;
+			recorder.Record(folder, "no", new[] { new FinderResult(null, notepad) });
+			recorder.Record(folder, "no", new[] { new FinderResult(null, notes) });
+			recorder.Record(folder, "no", new[] { new FinderResult(null, notepad) });
+			// Ambiguous picks and picks not from the context are not remembered.
+			recorder.Record(folder, "n", new[] { new FinderResult(null, notepad), new FinderResult(null, notes) });
+			recorder.Record(folder, "x", new[] { new FinderResult(null, notes, null, false) });
+			Assert.Equal(new[] { notepad.Id, notes.Id }, Find(histories, "no"));
+			Assert.Empty(Find(histories, "n"));
+			Assert.Empty(Find(histories, "x"));
+
+			// Unrecord is handed a fresh result, as the command line builds one.
+			recorder.Unrecord(folder, "no", new[] { new FinderResult(null, notepad) });
+			Assert.Equal(new[] { notes.Id }, Find(histories, "no"));
+
+			// A node that is gone comes back as a missing-history item.
+			recorder.Record(folder, "gone", new[] { new FinderResult(null, new StaticNode(folder.Id, null, "Gone")) });
+			var missing = new KeyHistoryFinder(resolver, histories).Find(folder, DateTime.MinValue, "gone").SelectMany(i => i).Single();
+			Assert.IsType<MissingHistoryNode>(missing.Node);
+			Assert.Equal("Gone", missing.Node.Name);
+
+			// A folder that does not use histories records nothing.
+			Assert.Null(histories.GetHistory(notepad, true));
+		}
+
+		Array Find(KeyHistories histories, string keyword)
+		{
+			return new KeyHistoryFinder(resolver, histories).Find(folder, DateTime.MinValue, keyword)
+				.SelectMany(i => i).Select(i => i.Node.Id).ToArray();
+		}
+	}
+}
