@@ -272,7 +272,7 @@ namespace O2Handler.Namespaces
             // directory, so the node name is always absolute.
             if (!uri.IsAbsoluteUri)
             {
-                uri = new Uri(new Uri((string)LocalPath.ApplicationDirectory), uri);
+                uri = new Uri(new Uri((string)LocalPath.ApplicationDirectory + System.IO.Path.DirectorySeparatorChar), uri);
             }
 
             return new UriImageNode(uri);

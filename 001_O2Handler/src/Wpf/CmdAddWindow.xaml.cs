@@ -39,7 +39,10 @@ namespace O2Handler.Wpf
 				label_Pick.Visibility = Visibility.Collapsed;
 				comboBox_Pick.Visibility = Visibility.Collapsed;
 			}
-			comboBox_Pick.ItemsSource = picking.Items;
+			// SourceName is a field, which WPF binding cannot read, so each template is listed as an
+			// item showing its name and carrying the template.
+			foreach (var pick in picking.Items)
+				comboBox_Pick.Items.Add(new ComboBoxItem { Content = pick.SourceName, Tag = pick });
 			comboBox_Pick.SelectedIndex = 0;
 
 			this.Show();
@@ -49,9 +52,10 @@ namespace O2Handler.Wpf
 
 		private void comboBox_Pick_SelectionChanged(object sender, SelectionChangedEventArgs e)
 		{
-			var pick = comboBox_Pick.SelectedItem as CmdInfoPick;
-			if (pick == null)
+			var item = comboBox_Pick.SelectedItem as ComboBoxItem;
+			if (item == null)
 				return;
+			var pick = (CmdInfoPick)item.Tag;
 			textBox_Name.Text = pick.Name;
 			comboBox_LinkLevel.SelectedValue = pick.LinkLevel;
 			nodeIdView.NodeId = pick.LinkTarget;
