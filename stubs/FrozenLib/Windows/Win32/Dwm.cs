@@ -142,7 +142,8 @@ namespace FrozenLib.Windows.Win32
 		const uint DWM_TNP_VISIBLE = 0x08;
 		const uint DWM_TNP_SOURCECLIENTAREAONLY = 0x10;
 
-		[StructLayout(LayoutKind.Sequential)]
+		// dwmapi.h declares its structs under pshpack1.h: packed, no padding after opacity.
+		[StructLayout(LayoutKind.Sequential, Pack = 1)]
 		struct DWM_THUMBNAIL_PROPERTIES
 		{
 			public uint dwFlags;

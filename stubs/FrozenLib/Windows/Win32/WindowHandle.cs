@@ -248,7 +248,7 @@ namespace FrozenLib.Windows.Win32
 		static extern IntPtr GetClassLongPtr64(IntPtr hWnd, int nIndex);
 
 		[DllImport("user32.dll", EntryPoint = "GetClassLongW")]
-		static extern uint GetClassLong32(IntPtr hWnd, int nIndex);
+		static extern int GetClassLong32(IntPtr hWnd, int nIndex);
 
 		#endregion
 	}
