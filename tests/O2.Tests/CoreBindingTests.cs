@@ -13,13 +13,13 @@ namespace O2.Tests
 		[Fact]
 		public void BindingAnArgumentAndVariablesBuildsTheCommandLineWithoutStartingIt()
 		{
-			var dir = CoreApp.CreateTempFolder();
+			var dir = TestApp.CreateTempFolder();
 			try
 			{
 				var tool = Path.Combine(dir, "tool.exe");
 				var arg = Path.Combine(dir, "my file.txt");
 				File.WriteAllText(arg, "x");
-				var resolver = CoreApp.CreateRoot().Resolver;
+				var resolver = TestApp.CreateRoot().Resolver;
 
 				var info = LocalFileExecuteInfo.FromBindableStrings(BindableString.Escape(tool), "-u {$:UserName} {1}");
 				var node = resolver.GetNodeById(info.ToNodeId());
@@ -40,7 +40,7 @@ namespace O2.Tests
 		[Fact]
 		public void SearchUriWaitsForItsArgumentAndBindsTheTypedText()
 		{
-			var resolver = CoreApp.CreateRoot().Resolver;
+			var resolver = TestApp.CreateRoot().Resolver;
 
 			var node = resolver.GetNodeById(UriNs.BinableUriToNodeId("http://example.com/search?q={1}"));
 			Assert.Equal(InputBindNs.ToBindNodeId(node.Id), NodeProperties.LinkTarget.GetValue(node));

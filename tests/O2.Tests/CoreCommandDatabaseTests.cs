@@ -14,10 +14,10 @@ namespace O2.Tests
 		[Fact]
 		public void AddedFolderAndCommandSurviveTheCmdDBXmlRoundTripAndResolveById()
 		{
-			var dir = CoreApp.CreateTempFolder();
+			var dir = TestApp.CreateTempFolder();
 			try
 			{
-				var root = CoreApp.CreateRoot();
+				var root = TestApp.CreateRoot();
 				var db = new CmdDB(new CmdDBXml());
 				root.AddNamespace(db);
 				int changes = 0;
@@ -56,7 +56,7 @@ namespace O2.Tests
 		[Fact]
 		public void DeleteMovesToTheTrashThenDropsAndAFolderCannotMoveIntoItself()
 		{
-			var root = CoreApp.CreateRoot();
+			var root = TestApp.CreateRoot();
 			var db = new CmdDB(new CmdDBXml());
 			root.AddNamespace(db);
 			var folder = db.Root.CreateSubFolder("A");

@@ -2,7 +2,6 @@ using System.IO;
 using FrozenLib.IO;
 using O2Handler;
 using O2Handler.LocalFileSystem;
-using O2Lib;
 using Xunit;
 
 namespace O2.Tests
@@ -12,7 +11,7 @@ namespace O2.Tests
 		[Fact]
 		public void DroppedFilesBecomeCommandsThroughTheirFileExtensions()
 		{
-			var dir = CoreApp.CreateTempFolder();
+			var dir = TestApp.CreateTempFolder();
 			try
 			{
 				var plain = Path.Combine(dir, "readme.txt");
@@ -20,7 +19,7 @@ namespace O2.Tests
 				var cmdFile = LocalPath.Parse(Path.Combine(dir, "build.o2cmd"));
 				var saved = new CmdInfo(null, LocalFileRoot.FromFilePath(plain));
 				saved.SaveTo(cmdFile);
-				var resolver = CoreApp.CreateRoot().Resolver;
+				var resolver = TestApp.CreateRoot().Resolver;
 
 				// As the file importer calls it for each dropped path.
 				var picking = CmdInfoPicking.Create(resolver, LocalFileRoot.FromFilePath(plain));

@@ -14,7 +14,7 @@ namespace O2.Tests
 		[Fact]
 		public void HtmlFileContentListsItsNamedLinksWithTargetsResolvedAgainstTheFile()
 		{
-			var dir = CoreApp.CreateTempFolder();
+			var dir = TestApp.CreateTempFolder();
 			try
 			{
 				var file = Path.Combine(dir, "links.html");
@@ -25,7 +25,7 @@ namespace O2.Tests
 					"<a href=\"http://example.com/a\">Site A</a>" +
 					"<a name=\"anchor\">no link</a>" +
 					"</body></html>");
-				var resolver = CoreApp.CreateRoot().Resolver;
+				var resolver = TestApp.CreateRoot().Resolver;
 
 				// The file node links to its content, as the file extensions give it.
 				var fileId = LocalFileRoot.FromFilePath(file);

@@ -11,13 +11,13 @@ namespace O2.Tests
 		[Fact]
 		public void LocalFolderListsItsFolderAndFileAndTheFileIsFoundByName()
 		{
-			var dir = CoreApp.CreateTempFolder();
+			var dir = TestApp.CreateTempFolder();
 			try
 			{
 				Directory.CreateDirectory(Path.Combine(dir, "sub"));
 				var file = Path.Combine(dir, "note.txt");
 				File.WriteAllText(file, "x");
-				var resolver = CoreApp.CreateRoot().Resolver;
+				var resolver = TestApp.CreateRoot().Resolver;
 
 				var folder = resolver.GetNodeById(LocalFileRoot.FromFilePath(dir));
 				Assert.Equal(FolderLevels.Base, folder.FolderLevel);

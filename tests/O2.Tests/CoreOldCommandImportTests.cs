@@ -13,7 +13,7 @@ namespace O2.Tests
 		[Fact]
 		public void OldXmlCommandsBecomeCommandsRunningTheirFileWithArgumentsAndAnInputSlot()
 		{
-			var dir = CoreApp.CreateTempFolder();
+			var dir = TestApp.CreateTempFolder();
 			try
 			{
 				var exe = Path.Combine(dir, "ed{x}.exe");
@@ -23,7 +23,7 @@ namespace O2.Tests
 					"<Item keyword=\"ed\" path=\"" + exe + "\" args=\"-n\" comment=\"editor\"/>" +
 					"<Item keyword=\"plain\" path=\"" + exe + "\" args=\"\" comment=\"\"/>" +
 					"</Command></O2Handler>");
-				var root = CoreApp.CreateRoot();
+				var root = TestApp.CreateRoot();
 				var db = new CmdDB(new CmdDBXml());
 				root.AddNamespace(db);
 

@@ -10,7 +10,7 @@ namespace O2.Tests
 		[Fact]
 		public void UriIsParsedByTheFullNameParsersIntoAUriNodeUnderItsFolder()
 		{
-			var resolver = CoreApp.CreateRoot().Resolver;
+			var resolver = TestApp.CreateRoot().Resolver;
 			const string uri = "http://example.com/docs/page.html";
 
 			var parsers = new FullNameParserModules();

@@ -1,13 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
-using FrozenLib.Framework.ExtensionModule;
-using FrozenLib.Threading;
-using O2Handler;
 using O2Handler.CommandDatabase;
-using O2Handler.Components;
 using O2Handler.Namespaces;
 using O2Lib;
-using O2Lib.Components;
 using Xunit;
 
 namespace O2.Tests
@@ -21,54 +16,40 @@ namespace O2.Tests
 		[Fact]
 		public void DeleteMovesACommandToTheTrashThenRemovesItFromTheDatabase()
 		{
-			ExtensionModuleAssemblies.Set(new[]
+			var root = TestApp.CreateRoot();
+			var cmdDB = new CmdDB(new CmdDBXml());
+			root.AddNamespace(cmdDB);
+			var resolver = root.Resolver;
+			var cmd = cmdDB.Root.CreateSubNode("Notepad", UriNs.UriToNodeId("http://example.com/"));
+			var changes = 0;
+			cmdDB.DescendantChanged += (sender, e) => changes++;
+
+			var modified = new List<NodeModifyModes>();
+			var errors = new List<string>();
+			var delete = resolver.GetNodeById(NodeMethods.Delete.MethodNsNodeId);
+			System.Action<INode> invoke = node =>
 			{
-				typeof(INode).Assembly,
-				typeof(AsmKeyOfCore).Assembly,
-				typeof(CmdLineUILogic).Assembly,
-			});
-			var main = WpfThread.Create();
-			try
-			{
-				var root = new RootNsLookup(new BGThreads(main));
-				var cmdDB = new CmdDB(new CmdDBXml());
-				root.AddNamespace(cmdDB);
-				var resolver = root.Resolver;
-				var cmd = cmdDB.Root.CreateSubNode("Notepad", UriNs.UriToNodeId("http://example.com/"));
-				var changes = 0;
-				cmdDB.DescendantChanged += (sender, e) => changes++;
+				var method = resolver.ResolveMethod(delete, NodeMethods.Open, new[] { new[] { node } });
+				method.NodeModified += (sender, e) => modified.Add(e.ModifyMode);
+				method.Error += (sender, e) => errors.Add(e.Message);
+				method.Invoke();
+			};
 
-				var modified = new List<NodeModifyModes>();
-				var errors = new List<string>();
-				var delete = resolver.GetNodeById(NodeMethods.Delete.MethodNsNodeId);
-				System.Action<INode> invoke = node =>
-				{
-					var method = resolver.ResolveMethod(delete, NodeMethods.Open, new[] { new[] { node } });
-					method.NodeModified += (sender, e) => modified.Add(e.ModifyMode);
-					method.Error += (sender, e) => errors.Add(e.Message);
-					method.Invoke();
-				};
+			invoke(cmd);
+			Assert.Same(cmd, cmdDB.Trash.Items.Single());
+			Assert.Empty(cmdDB.Root.Items);
+			Assert.Same(cmd, resolver.GetNodeById(cmd.Id));
+			Assert.True(changes > 0);
 
-				invoke(cmd);
-				Assert.Same(cmd, cmdDB.Trash.Items.Single());
-				Assert.Empty(cmdDB.Root.Items);
-				Assert.Same(cmd, resolver.GetNodeById(cmd.Id));
-				Assert.True(changes > 0);
+			// Deleting from the trash drops the command from the database.
+			invoke(cmd);
+			Assert.Empty(cmdDB.Trash.Items);
+			Assert.Null(resolver.GetNodeById(cmd.Id));
+			Assert.Equal(new[] { NodeModifyModes.Remove, NodeModifyModes.Remove }, modified.ToArray());
 
-				// Deleting from the trash drops the command from the database.
-				invoke(cmd);
-				Assert.Empty(cmdDB.Trash.Items);
-				Assert.Null(resolver.GetNodeById(cmd.Id));
-				Assert.Equal(new[] { NodeModifyModes.Remove, NodeModifyModes.Remove }, modified.ToArray());
-
-				// The root folder cannot be deleted: the method reports an error.
-				invoke(cmdDB.Root);
-				Assert.Single(errors);
-			}
-			finally
-			{
-				main.Shutdown();
-			}
+			// The root folder cannot be deleted: the method reports an error.
+			invoke(cmdDB.Root);
+			Assert.Single(errors);
 		}
 	}
 }

@@ -20,8 +20,9 @@ namespace O2.Tests
 		[Fact]
 		public void ChangedCommandDatabaseIsSavedOnFlushAndLoadsBack()
 		{
-			var folder = Path.Combine(Path.GetTempPath(), "O2Tests_" + Guid.NewGuid().ToString("N"));
-			var file = LocalPath.Parse(folder)["cmddb.xml"];
+			var folder = TestApp.CreateTempFolder();
+			// The save makes the file's missing folder, as on the first run.
+			var file = LocalPath.Parse(folder)["O2"]["cmddb.xml"];
 			var main = WpfThread.Create();
 			try
 			{
@@ -54,7 +55,7 @@ namespace O2.Tests
 			finally
 			{
 				main.Shutdown();
-				if (Directory.Exists(folder)) Directory.Delete(folder, true);
+				Directory.Delete(folder, true);
 			}
 		}
 	}

@@ -1,9 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Input;
-using FrozenLib.Framework.ExtensionModule;
-using FrozenLib.Threading;
-using O2Handler;
 using O2Handler.CommandDatabase;
 using O2Handler.Components;
 using O2Handler.Components.KeyCommands;
@@ -24,53 +21,39 @@ namespace O2.Tests
 		[Fact]
 		public void UserKeyCommandIsFoundBeforeTheSystemOneOnTheSameKey()
 		{
-			ExtensionModuleAssemblies.Set(new[]
+			var root = TestApp.CreateRoot();
+			var cmdDB = new CmdDB(new CmdDBXml());
+			root.AddNamespace(cmdDB);
+
+			var ctrlN = new KeyTrigger(new KeySet(Key.N, ModifierKeys.Control), false);
+			var ctrlD = new KeyTrigger(new KeySet(Key.D, ModifierKeys.Control), false);
+			var user = new KeyCommandsDB();
+			user.Add(ctrlN, new KeyExecute(NodeMethods.CreateSubFolder.MethodNsNodeId, ArgumentsModes.InputText, CmdRecordModes.Default));
+			var system = new KeyCommandsDB();
+			system.Add(ctrlN, new KeyExecute(NodeMethods.CreateSubNode.MethodNsNodeId, ArgumentsModes.InputText, CmdRecordModes.Dont));
+			system.Add(ctrlD, new KeyExecute(NodeMethods.CreateSubFolder.MethodNsNodeId, ArgumentsModes.InputText, CmdRecordModes.Dont));
+			var layered = new LayeredKeyCommands();
+			layered.Items.Add(user);
+			layered.Items.Add(system);
+
+			var errors = new List<string>();
+			var logic = new CmdLineUILogic(root.Resolver, layered)
 			{
-				typeof(INode).Assembly,
-				typeof(AsmKeyOfCore).Assembly,
-				typeof(CmdLineUILogic).Assembly,
-			});
-			var main = WpfThread.Create();
-			try
-			{
-				var root = new RootNsLookup(new BGThreads(main));
-				var cmdDB = new CmdDB(new CmdDBXml());
-				root.AddNamespace(cmdDB);
+				UITabs = new BindOpCmdLineTabs(root.Resolver, new FinderRef(), cmdDB.Root)
+			};
+			logic.UITabs.ActivateNewTab();
+			logic.Error += (sender, e) => errors.Add(e.Message);
 
-				var ctrlN = new KeyTrigger(new KeySet(Key.N, ModifierKeys.Control), false);
-				var ctrlD = new KeyTrigger(new KeySet(Key.D, ModifierKeys.Control), false);
-				var user = new KeyCommandsDB();
-				user.Add(ctrlN, new KeyExecute(NodeMethods.CreateSubFolder.MethodNsNodeId, ArgumentsModes.InputText, CmdRecordModes.Default));
-				var system = new KeyCommandsDB();
-				system.Add(ctrlN, new KeyExecute(NodeMethods.CreateSubNode.MethodNsNodeId, ArgumentsModes.InputText, CmdRecordModes.Dont));
-				system.Add(ctrlD, new KeyExecute(NodeMethods.CreateSubFolder.MethodNsNodeId, ArgumentsModes.InputText, CmdRecordModes.Dont));
-				var layered = new LayeredKeyCommands();
-				layered.Items.Add(user);
-				layered.Items.Add(system);
+			// The user's Ctrl+N creates a folder; the system's (CreateSubNode) has no method on a
+			// command folder and would only report an error.
+			logic.SetKeyword("Tools", new Caret(0));
+			Assert.True(logic.OnKeyDown(ctrlN.Key));
+			// A key the user did not bind falls through to the system table.
+			logic.SetKeyword("Games", new Caret(0));
+			Assert.True(logic.OnKeyDown(ctrlD.Key));
 
-				var errors = new List<string>();
-				var logic = new CmdLineUILogic(root.Resolver, layered)
-				{
-					UITabs = new BindOpCmdLineTabs(root.Resolver, new FinderRef(), cmdDB.Root)
-				};
-				logic.UITabs.ActivateNewTab();
-				logic.Error += (sender, e) => errors.Add(e.Message);
-
-				// The user's Ctrl+N creates a folder; the system's (CreateSubNode) has no method on a
-				// command folder and would only report an error.
-				logic.SetKeyword("Tools", new Caret(0));
-				Assert.True(logic.OnKeyDown(ctrlN.Key));
-				// A key the user did not bind falls through to the system table.
-				logic.SetKeyword("Games", new Caret(0));
-				Assert.True(logic.OnKeyDown(ctrlD.Key));
-
-				Assert.Empty(errors);
-				Assert.Equal(new[] { "Games", "Tools" }, cmdDB.Root.Folders.Select(f => f.Name).OrderBy(n => n).ToArray());
-			}
-			finally
-			{
-				main.Shutdown();
-			}
+			Assert.Empty(errors);
+			Assert.Equal(new[] { "Games", "Tools" }, cmdDB.Root.Folders.Select(f => f.Name).OrderBy(n => n).ToArray());
 		}
 	}
 }

@@ -2,9 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using FrozenLib.Framework.ExtensionModule;
 using FrozenLib.IO;
-using FrozenLib.Threading;
 using O2Lib;
 using O2Lib.Components;
 using O2Lib.NodeSelectors;
@@ -12,22 +10,15 @@ using Xunit;
 
 namespace O2.Tests
 {
-	public class O2LibFinderRulesTests : IDisposable
+	public class O2LibFinderRulesTests
 	{
-		readonly WpfThread main = WpfThread.Create();
 		readonly RootNsLookup root;
 		readonly NodeResolver resolver;
 		readonly StaticNode target;
 
 		public O2LibFinderRulesTests()
 		{
-			ExtensionModuleAssemblies.Set(new[]
-			{
-				typeof(INode).Assembly,
-				typeof(O2Handler.AsmKeyOfCore).Assembly,
-				typeof(O2Handler.Configs.MainFinderConfig).Assembly,
-			});
-			root = new RootNsLookup(new BGThreads(main));
+			root = TestApp.CreateRoot();
 			resolver = root.Resolver;
 			target = Folder(NodeId.Root, "T1Find", FolderLevels.Normal,
 				Sub("Cur", FolderLevels.Current, Leaf("memoA")),
@@ -35,11 +26,6 @@ namespace O2.Tests
 				Sub("Heavy", FolderLevels.Heavy, Leaf("memoH")));
 			target.SetProperty(NodeProperties.SearchDepth, 2);
 			root.AddNamespace(target.Name, target);
-		}
-
-		public void Dispose()
-		{
-			main.Shutdown();
 		}
 
 		[Fact]
@@ -73,16 +59,17 @@ namespace O2.Tests
 			Assert.Equal(target.Id["Norm"]["memoB"], resolver.ResolveLink(item, LinkLevels.Normal).Id);
 			Assert.Equal(item.Id, resolver.GetNodeById(item.Id).Id);
 
-			var path = Path.Combine(Path.GetTempPath(), "O2LibFinderRulesTests.xml");
+			var dir = TestApp.CreateTempFolder();
 			try
 			{
-				IOUtility.SaveTo(recents.ToXml(), LocalPath.Parse(path));
-				var loaded = new RecentsNs(resolver, IOUtility.LoadFrom<RecentsXml>(LocalPath.Parse(path)));
+				var path = LocalPath.Parse(Path.Combine(dir, "recents.xml"));
+				IOUtility.SaveTo(recents.ToXml(), path);
+				var loaded = new RecentsNs(resolver, IOUtility.LoadFrom<RecentsXml>(path));
 				Assert.Equal(new[] { "memoA", "Norm/memoB" }, Names(loaded));
 			}
 			finally
 			{
-				File.Delete(path);
+				Directory.Delete(dir, true);
 			}
 
 			// Using a command again moves it to the top.

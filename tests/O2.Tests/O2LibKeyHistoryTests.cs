@@ -1,18 +1,15 @@
 using System;
 using System.IO;
 using System.Linq;
-using FrozenLib.Framework.ExtensionModule;
 using FrozenLib.IO;
-using FrozenLib.Threading;
 using O2Lib;
 using O2Lib.Components;
 using Xunit;
 
 namespace O2.Tests
 {
-	public class O2LibKeyHistoryTests : IDisposable
+	public class O2LibKeyHistoryTests
 	{
-		readonly WpfThread main = WpfThread.Create();
 		readonly NodeResolver resolver;
 		readonly StaticNode folder;
 		readonly StaticNode notepad;
@@ -20,13 +17,7 @@ namespace O2.Tests
 
 		public O2LibKeyHistoryTests()
 		{
-			ExtensionModuleAssemblies.Set(new[]
-			{
-				typeof(INode).Assembly,
-				typeof(O2Handler.AsmKeyOfCore).Assembly,
-				typeof(O2Handler.Configs.MainFinderConfig).Assembly,
-			});
-			var root = new RootNsLookup(new BGThreads(main));
+			var root = TestApp.CreateRoot();
 			resolver = root.Resolver;
 			// A namespace folder whose keys are remembered, holding two commands.
 			folder = new StaticNode(NodeId.Root, null, "T1Hist");
@@ -36,11 +27,6 @@ namespace O2.Tests
 			notes = new StaticNode(folder.Id, null, "Notes");
 			folder.SetFolder(new NodeFolder(new INode[] { notepad, notes }));
 			root.AddNamespace(folder.Name, folder);
-		}
-
-		public void Dispose()
-		{
-			main.Shutdown();
 		}
 
 		[Fact]
@@ -57,16 +43,17 @@ namespace O2.Tests
 			Assert.Equal(new[] { notepad.Id, notes.Id }, Find(histories, "no"));
 			Assert.Empty(Find(histories, "not"));
 
-			var path = Path.Combine(Path.GetTempPath(), "O2LibKeyHistoryTests.xml");
+			var dir = TestApp.CreateTempFolder();
 			try
 			{
-				IOUtility.SaveTo(histories.ToXml(), LocalPath.Parse(path));
-				var loaded = new KeyHistories(IOUtility.LoadFrom<KeyHistoriesXml>(LocalPath.Parse(path)));
+				var path = LocalPath.Parse(Path.Combine(dir, "histories.xml"));
+				IOUtility.SaveTo(histories.ToXml(), path);
+				var loaded = new KeyHistories(IOUtility.LoadFrom<KeyHistoriesXml>(path));
 				Assert.Equal(new[] { notepad.Id, notes.Id }, Find(loaded, "no"));
 			}
 			finally
 			{
-				File.Delete(path);
+				Directory.Delete(dir, true);
 			}
 		}
 

@@ -21,17 +21,18 @@ namespace O2.Tests
 			Assert.Equal("Cmd", fromText.Namespace);
 
 			// As the program saves its files.
-			var path = Path.Combine(Path.GetTempPath(), "O2LibNodeIdTests.xml");
+			var dir = TestApp.CreateTempFolder();
 			try
 			{
-				IOUtility.SaveTo(NodeId.Root["Cmd"].ToXml(), LocalPath.Parse(path));
-				var fromFile = IOUtility.LoadFrom<NodeIdXml>(LocalPath.Parse(path)).ToNodeId();
+				var path = LocalPath.Parse(Path.Combine(dir, "nodeid.xml"));
+				IOUtility.SaveTo(NodeId.Root["Cmd"].ToXml(), path);
+				var fromFile = IOUtility.LoadFrom<NodeIdXml>(path).ToNodeId();
 				Assert.Equal(NodeId.Root["Cmd"], fromFile);
 				Assert.NotEqual(id, fromFile);
 			}
 			finally
 			{
-				File.Delete(path);
+				Directory.Delete(dir, true);
 			}
 		}
 	}

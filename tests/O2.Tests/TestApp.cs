@@ -6,24 +6,28 @@ using O2Handler;
 using O2Lib;
 using O2Lib.Components;
 
+// The module, property and method registries are static, filled once as the program does.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace O2.Tests
 {
 	/// <summary>
-	/// Joins the parts as Program.OnInit does: the module assemblies first, then the core's
-	/// properties and methods, then a RootNsLookup on a background pool with a main thread.
+	/// Joins the parts as Program.OnInit does: the module assemblies first, then the properties
+	/// and methods, then a RootNsLookup on a background pool with a main thread.
 	/// </summary>
-	static class CoreApp
+	static class TestApp
 	{
 		static readonly Lazy<IBGThreads> bg = new Lazy<IBGThreads>(() =>
 		{
-			// Once for all tests: the registries are static and Program fills them once.
+			// Once for all tests, as Program fills the registries once.
 			ExtensionModuleAssemblies.Set(new[]
 			{
 				typeof(INode).Assembly,
 				typeof(AsmKeyOfCore).Assembly,
 				typeof(AppArgs).Assembly,
 			});
-			NodeProperties.Register(typeof(NodeProperties_O2HandlerCore));
+			NodeProperties.Register(typeof(NodeProperties_O2Handler));
+			NodeProperties.Register(typeof(NodeProperties_O2Lib_Wpf));
 			NodeMethods.Register(typeof(NodeMethods_O2HandlerCore));
 			return new BGThreads(WpfThread.Create());
 		});
@@ -35,7 +39,7 @@ namespace O2.Tests
 
 		public static string CreateTempFolder()
 		{
-			var path = Path.Combine(Path.GetTempPath(), "O2CoreTests_" + Guid.NewGuid().ToString("N"));
+			var path = Path.Combine(Path.GetTempPath(), "O2Tests_" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(path);
 			return path;
 		}
