@@ -197,7 +197,7 @@ namespace O2Lib.Namespaces {
 		readonly LayeredNs owner;
 
 		internal LayeredNsNode(LayeredNs owner, INode[] nodes) : this(owner, nodes, LayeredNs.IsCommonName(nodes)) { }
-		internal LayeredNsNode(LayeredNs owner, INode[] nodes, bool isRoot) : base(owner.Id, owner.ToNodeId(nodes), isRoot ? owner.ToLocationNames(nodes).ToString() : nodes[0].Name) 
+		internal LayeredNsNode(LayeredNs owner, INode[] nodes, bool isRoot) : base(owner.Id, owner.ToNodeId(nodes), isRoot ? string.Concat(owner.ToLocationNames(nodes)) : nodes[0].Name) 
 		{
 			this.isRoot = isRoot;
 			this.nodes = nodes;
