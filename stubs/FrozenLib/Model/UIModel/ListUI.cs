@@ -228,13 +228,13 @@ namespace FrozenLib.Model.UIModel
 		/// <summary>
 		/// Focuses and selects only the first value that matches (any value without a match
 		/// function), now or when it arrives; when the values complete without a match, the first
-		/// value is taken.
+		/// value is taken. A request on an empty list waits for the values of the next find.
 		/// </summary>
 		public void FocusFirst(Func<T, bool> match)
 		{
 			isFocusRequested = true;
 			focusRequest = match;
-			TryFocusRequest();
+			if (items.Count != 0) TryFocusRequest();
 			UpdateSelectedItemsCompleted();
 		}
 
