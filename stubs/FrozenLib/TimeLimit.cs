@@ -19,11 +19,6 @@ namespace FrozenLib
 			this.timeout = timeout;
 		}
 
-		public bool IsInfinite
-		{
-			get { return timeout == null; }
-		}
-
 		/// <summary>
 		/// Time left, never negative; <see cref="Timeout.InfiniteTimeSpan"/> without a limit.
 		/// </summary>

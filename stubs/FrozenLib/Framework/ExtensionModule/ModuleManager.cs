@@ -28,13 +28,11 @@ namespace FrozenLib.Framework.ExtensionModule
 		}
 
 		/// <summary>
-		/// What is known of the modules of one module folder (assembly): where it is and the
-		/// infos of its modules.
+		/// What is known of the modules of one module folder (assembly); callers derive their own
+		/// kind of it.
 		/// </summary>
 		public class ModuleFolderInfo
 		{
-			public string Location;
-			public TInfo[] Infos;
 		}
 
 		sealed class ModuleHandle : IModuleHandle

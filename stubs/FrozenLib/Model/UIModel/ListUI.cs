@@ -9,7 +9,6 @@ namespace FrozenLib.Model.UIModel
 	[Flags]
 	public enum ListUIFocusAtFlag
 	{
-		None = 0,
 		/// <summary>The view need not scroll to the item.</summary>
 		NoScroll = 1,
 		/// <summary>Only moves the focus; the selection stays as it is.</summary>

@@ -20,23 +20,16 @@ namespace FrozenLib.Windows.Shell
 	/// </summary>
 	public sealed class ShellDesktop : IEnumerable<ShellNode>, IDisposable
 	{
-		readonly IAsyncThread thread;
-
 		public ShellDesktop()
 		{
 		}
 
 		/// <summary>
-		/// The thread given is the STA thread that the owner loads its nodes' icons on.
+		/// The thread given is the STA thread that the owner loads its nodes' icons on; the
+		/// desktop itself makes its shell objects on the calling thread, so it keeps none.
 		/// </summary>
 		public ShellDesktop(IAsyncThread thread)
 		{
-			this.thread = thread;
-		}
-
-		public IAsyncThread Thread
-		{
-			get { return thread; }
 		}
 
 		public ShellNode Root
@@ -341,17 +334,12 @@ namespace FrozenLib.Windows.Shell
 			void CreateViewObject(IntPtr hwndOwner, [In] ref Guid riid, [MarshalAs(UnmanagedType.Interface)] out object ppv);
 			void GetAttributesOf(uint cidl, [MarshalAs(UnmanagedType.LPArray)] IntPtr[] apidl, ref uint rgfInOut);
 			void GetUIObjectOf(IntPtr hwndOwner, uint cidl, [MarshalAs(UnmanagedType.LPArray)] IntPtr[] apidl, [In] ref Guid riid, IntPtr rgfReserved, [MarshalAs(UnmanagedType.Interface)] out object ppv);
-			void GetDisplayNameOf(IntPtr pidl, uint uFlags, IntPtr pName);
-			void SetNameOf(IntPtr hwnd, IntPtr pidl, [MarshalAs(UnmanagedType.LPWStr)] string pszName, uint uFlags, out IntPtr ppidlOut);
 		}
 
 		[ComImport, InterfaceType(ComInterfaceType.InterfaceIsIUnknown), Guid("000214F2-0000-0000-C000-000000000046")]
 		interface IEnumIDList
 		{
 			[PreserveSig] int Next(uint celt, out IntPtr rgelt, out uint pceltFetched);
-			[PreserveSig] int Skip(uint celt);
-			[PreserveSig] int Reset();
-			void Clone(out IEnumIDList ppenum);
 		}
 
 		[ComImport, InterfaceType(ComInterfaceType.InterfaceIsIUnknown), Guid("000214E4-0000-0000-C000-000000000046")]
@@ -359,7 +347,6 @@ namespace FrozenLib.Windows.Shell
 		{
 			[PreserveSig] int QueryContextMenu(IntPtr hmenu, uint indexMenu, uint idCmdFirst, uint idCmdLast, uint uFlags);
 			void InvokeCommand(ref CMINVOKECOMMANDINFO pici);
-			void GetCommandString(UIntPtr idCmd, uint uType, IntPtr pReserved, IntPtr pszName, uint cchMax);
 		}
 
 		[ComImport, InterfaceType(ComInterfaceType.InterfaceIsIUnknown), Guid("bcc18b79-ba16-442f-80c4-8a59c30c463b")]

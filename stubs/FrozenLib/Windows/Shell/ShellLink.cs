@@ -66,16 +66,21 @@ namespace FrozenLib.Windows.Shell
 		}
 
 		/// <summary>
+		/// The text that read writes into a buffer of MaxLength characters.
+		/// </summary>
+		static string ReadText(Action<StringBuilder, int> read)
+		{
+			var text = new StringBuilder(MaxLength);
+			read(text, text.Capacity);
+			return text.ToString();
+		}
+
+		/// <summary>
 		/// The target as stored, environment variables unexpanded.
 		/// </summary>
 		public string Path
 		{
-			get
-			{
-				var text = new StringBuilder(MaxLength);
-				Link.GetPath(text, text.Capacity, IntPtr.Zero, SLGP_RAWPATH);
-				return text.ToString();
-			}
+			get { return ReadText((text, cch) => Link.GetPath(text, cch, IntPtr.Zero, SLGP_RAWPATH)); }
 			set { Link.SetPath(value ?? string.Empty); }
 		}
 
@@ -89,34 +94,19 @@ namespace FrozenLib.Windows.Shell
 
 		public string Arguments
 		{
-			get
-			{
-				var text = new StringBuilder(MaxLength);
-				Link.GetArguments(text, text.Capacity);
-				return text.ToString();
-			}
+			get { return ReadText(Link.GetArguments); }
 			set { Link.SetArguments(value ?? string.Empty); }
 		}
 
 		public string WorkingDirectory
 		{
-			get
-			{
-				var text = new StringBuilder(MaxLength);
-				Link.GetWorkingDirectory(text, text.Capacity);
-				return text.ToString();
-			}
+			get { return ReadText(Link.GetWorkingDirectory); }
 			set { Link.SetWorkingDirectory(value ?? string.Empty); }
 		}
 
 		public string Description
 		{
-			get
-			{
-				var text = new StringBuilder(MaxLength);
-				Link.GetDescription(text, text.Capacity);
-				return text.ToString();
-			}
+			get { return ReadText(Link.GetDescription); }
 			set { Link.SetDescription(value ?? string.Empty); }
 		}
 
@@ -136,13 +126,7 @@ namespace FrozenLib.Windows.Shell
 		/// </summary>
 		public string IconPath
 		{
-			get
-			{
-				var text = new StringBuilder(MaxLength);
-				int index;
-				Link.GetIconLocation(text, text.Capacity, out index);
-				return text.ToString();
-			}
+			get { return ReadText((text, cch) => Link.GetIconLocation(text, cch, out _)); }
 			set { Link.SetIconLocation(value ?? string.Empty, IconIndex); }
 		}
 

@@ -22,21 +22,10 @@ namespace FrozenLib.Windows.Shell
 	}
 
 	/// <summary>
-	/// The SW_ show commands of a started window.
+	/// The SW_ show commands of a started window, by their Win32 numbers.
 	/// </summary>
 	public enum ShowWindowCommands
 	{
-		Hide = 0,
-		Normal = 1,
-		ShowMinimized = 2,
-		ShowMaximized = 3,
-		ShowNoActivate = 4,
-		Show = 5,
-		Minimize = 6,
-		ShowMinNoActive = 7,
-		ShowNA = 8,
-		Restore = 9,
-		ShowDefault = 10,
 	}
 
 	/// <summary>

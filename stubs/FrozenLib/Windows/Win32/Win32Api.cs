@@ -9,11 +9,7 @@ namespace FrozenLib.Windows.Win32
 		[Flags]
 		public enum SEM : uint
 		{
-			None = 0,
 			FailCriticalErrors = 0x0001,
-			NoGPFaultErrorBox = 0x0002,
-			NoAlignmentFaultExcept = 0x0004,
-			NoOpenFileErrorBox = 0x8000,
 		}
 
 		/// <summary>

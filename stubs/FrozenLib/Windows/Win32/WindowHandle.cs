@@ -36,12 +36,9 @@ namespace FrozenLib.Windows.Win32
 		[Flags]
 		public enum WS_EX : uint
 		{
-			TOPMOST = 0x00000008,
-			TRANSPARENT = 0x00000020,
 			TOOLWINDOW = 0x00000080,
 			APPWINDOW = 0x00040000,
 			LAYERED = 0x00080000,
-			NOACTIVATE = 0x08000000,
 		}
 
 		readonly IntPtr handle;
