@@ -262,7 +262,7 @@ namespace O2.Tests
 		/// (the logic as its CmdLine sub node, so the CmdId_ commands resolve, and one harmless
 		/// built-in method), the command database, histories, recents and key commands.
 		/// </summary>
-		class App
+		internal class App
 		{
 			public static readonly NodeId PingId = ApplicationNode.RootNodeId.CreateSubId("Ping");
 
