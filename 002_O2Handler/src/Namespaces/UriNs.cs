@@ -10,7 +10,7 @@ namespace O2Handler.Namespaces
 	/// Root of the Uri namespace; each child name is a bindable URI that is turned into a node on
 	/// request.
 	/// </summary>
-	public class UriNs : NsNodeBase, ISubNodeLookupByName, ISubNodeLookupByNameId
+	public class UriNs : NsNodeBase, ISubNodeLookupByName
 	{
 		public const string Namespace = "Uri";
 		public static readonly NodeId NamespaceId = NodeId.Root.CreateSubId(Namespace);

@@ -88,7 +88,7 @@ namespace O2Handler.Namespaces
         }
     }
 
-    public class EnviromentVariablesNode : VariableFolderBase, ISubNodeLookupByName, ISubNodeLookupByNameId
+    public class EnviromentVariablesNode : VariableFolderBase, ISubNodeLookupByName
     {
         public EnviromentVariablesNode(NodeId parent)
             : base(parent, null, "Env")
