@@ -100,8 +100,10 @@ namespace FrozenLib.Model
 		}
 
 		/// <summary>
-		/// Brings the items to the window of the source: the unchanged head and tail stay, the
-		/// middle is replaced. A focused item that leaves hands the focus to a staying one first.
+		/// Brings the items to the window of the source: a window that slid keeps its overlap (items
+		/// before its first one leave, its items before the first kept one come in), then the
+		/// unchanged head and tail stay and the middle is replaced. A focused item that leaves
+		/// hands the focus to a staying one first.
 		/// </summary>
 		private void Update()
 		{
@@ -111,6 +113,15 @@ namespace FrozenLib.Model
 			int end = (int)Math.Min(source.Items.Count, (long)center + viewRadius + 1);
 			var window = source.Items.Skip(start).Take(Math.Max(0, end - start)).ToList();
 			var comparer = EqualityComparer<T>.Default;
+
+			int lead = window.Count == 0 ? -1 : items.IndexOf(window[0]);
+			if (lead > 0)
+			{
+				if (FocusedIndex >= 0 && FocusedIndex < lead) SetFocus(lead);
+				RemoveItems(0, lead);
+			}
+			int before = items.Count == 0 ? -1 : window.IndexOf(items[0]);
+			if (before > 0) InsertItems(0, window.GetRange(0, before));
 
 			int head = 0;
 			while (head < items.Count && head < window.Count && comparer.Equals(items[head], window[head])) head++;

@@ -85,7 +85,7 @@ namespace O2Lib.UI.Controls {
 			this.Height = size;
 
 			tabs.Tabs.ItemsInserted += Tabs_Changed;
-			tabs.Tabs.ItemsRemove += Tabs_Changed;
+			tabs.Tabs.ItemsRemoved += Tabs_Changed;
 			tabs.ActiveTabChanged += Tabs_Changed;
 
 			UpdateTabs();
@@ -95,7 +95,7 @@ namespace O2Lib.UI.Controls {
 			if (tabs == null) return;
 
 			tabs.Tabs.ItemsInserted -= Tabs_Changed;
-			tabs.Tabs.ItemsRemove -= Tabs_Changed;
+			tabs.Tabs.ItemsRemoved -= Tabs_Changed;
 			tabs.ActiveTabChanged -= Tabs_Changed;
 
 			tabs = null;

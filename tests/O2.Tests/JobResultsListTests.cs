@@ -1,0 +1,98 @@
+using System;
+using System.Linq;
+using System.Runtime.ExceptionServices;
+using System.Threading;
+using FrozenLib.Model;
+using FrozenLib.Model.UIModel;
+using FrozenLib.Threading;
+using O2Handler.Namespaces;
+using O2Lib;
+using O2Lib.ObjectModel;
+using Xunit;
+
+namespace O2.Tests
+{
+	/// <summary>
+	/// The results list as the command-line window and its folder preview read it.
+	/// </summary>
+	public class JobResultsListTests
+	{
+		/// <summary>
+		/// The preview's path: the window's list mirrored onto the popup thread by AsyncListUIProxy
+		/// (as FolderPreviewWindowThread joins them), then cut to a viewport around the focus (as
+		/// NodesPreviewControl does). Up and down move the viewport one item, keeping the rest.
+		/// </summary>
+		[Fact]
+		public void PreviewOnItsOwnThreadFollowsTheFocusAndKeepsTheOverlap()
+		{
+			var app = new CmdLineUILogicTests.App();
+			app.Run(() =>
+			{
+				for (int i = 0; i < 6; i++) app.CmdDB.Root.CreateSubNode("Item" + i, UriNs.UriToNodeId("http://example.com/" + i));
+			});
+			app.Type("item");
+			var main = app.Root.Resolver.BG.Owner;
+			var popup = WpfThread.Create();
+			try
+			{
+				int removed = 0;
+				var viewport = On(popup, () =>
+				{
+					var results = new ListUIRef<FinderResult> { Source = new AsyncListUIProxy<FinderResult>(popup, main, app.Logic.ListUI) };
+					var view = new FocusedListViewport<FinderResult>(results.ToFocusedList()) { ViewRadius = 1 };
+					view.Items.ItemsRemoved += (sender, e) => removed += e.Length;
+					return view;
+				});
+				// Down three times and up once, as the keyword box moves the focus.
+				foreach (var down in new[] { true, true, true, false })
+				{
+					app.Run(() =>
+					{
+						if (down) app.Logic.ListUI.FocusDown(ListUIFocusMoveFlag.None);
+						else app.Logic.ListUI.FocusUp(ListUIFocusMoveFlag.None);
+					});
+				}
+
+				var all = app.Results();
+				Assert.Equal(6, all.Length);
+				Assert.Equal(2, app.Run(() => app.Logic.ListUI.FocusedIndex));
+				// Work queued to the popup runs in order, so it has caught up with the moves.
+				Assert.Equal(new[] { all[1], all[2], all[3] }, On(popup, () => viewport.Items.Select(r => r.Node.Id).ToArray()));
+				Assert.Equal(1, On(popup, () => viewport.FocusedIndex));
+				// Each move past the first window dropped one item only.
+				Assert.Equal(3, On(popup, () => removed));
+			}
+			finally
+			{
+				popup.Shutdown();
+			}
+		}
+
+		static T On<T>(IMainThread thread, Func<T> func)
+		{
+			var result = default(T);
+			Exception error = null;
+			using (var done = new ManualResetEventSlim())
+			{
+				thread.QueueWork(() =>
+				{
+					try
+					{
+						result = func();
+					}
+					catch (Exception ex)
+					{
+						error = ex;
+					}
+					finally
+					{
+						done.Set();
+					}
+				});
+				if (!done.Wait(TimeSpan.FromSeconds(20))) throw new TimeoutException();
+			}
+			if (error != null) ExceptionDispatchInfo.Capture(error).Throw();
+			return result;
+		}
+	}
+}
