@@ -35,7 +35,7 @@ namespace O2Handler.Components
         private readonly Program program;
         private readonly CmdFolder addTarget;
         /// <summary>
-        /// Keyed by CmdNode.NO. An entry is added once the window is initialised and removed by the
+        /// Keyed by CmdBase.NO. An entry is added once the window is initialised and removed by the
         /// window's Closed handler.
         /// </summary>
         private readonly Dictionary<long, CmdEditWindow> table = new Dictionary<long, CmdEditWindow>();
@@ -72,7 +72,8 @@ namespace O2Handler.Components
         [NodeMethod(NodeMethodModes.None, CmdName_EditCmd)]
         public void EditCmd(INode node)
         {
-            var cmd = node as CmdNode;
+            // Folders are edited too: the edit window hides what only node commands have.
+            var cmd = node as CmdBase;
             if (cmd == null) throw new ArgumentException();
 
             CmdEditWindow window;

@@ -19,6 +19,13 @@ namespace O2Handler.Wpf
 			InitializeComponent();
 			nodeIcon.Node = node;
 			nodeText.Text = text;
+			// With no text given, a command folder shows its name and follows renames.
+			var cmd = node as O2Handler.CommandDatabase.CmdBase;
+			if (text == null && cmd != null)
+			{
+				nodeText.Text = cmd.Name;
+				cmd.NameChanged += (sender, e) => nodeText.Text = cmd.Name;
+			}
 		}
 
 		public INode Node { get { return nodeIcon.Node; } }

@@ -26,6 +26,9 @@ namespace O2Handler.Wpf
 		/// removal looks items up by value.
 		/// </summary>
 		readonly Dictionary<T, TreeViewItem> table = new Dictionary<T, TreeViewItem>();
+		// Each item follows its sub-items through its own ref, cleared when the item leaves the
+		// tree, so a value shown again (a folder moved) is not followed twice.
+		readonly Dictionary<T, NotifySetRef<T>> subItems = new Dictionary<T, NotifySetRef<T>>();
 
 		protected abstract object ToHeader(T value);
 		protected abstract INotifySet<T> ToSubItems(T value);
@@ -42,7 +45,7 @@ namespace O2Handler.Wpf
 			Attach(treeView.Items, roots);
 		}
 		/// <summary>
-		/// Only the roots source is released; handlers attached to sub-item sets stay subscribed.
+		/// Releasing the roots removes every item, and with them the handlers on sub-item sets.
 		/// </summary>
 		public void Dispose()
 		{
@@ -82,7 +85,10 @@ namespace O2Handler.Wpf
 			table.Add(value, item);
 
 			item.Header = ToHeader(value);
-			Attach(item.Items, ToSubItems(value));
+			var sub = new NotifySetRef<T>();
+			subItems.Add(value, sub);
+			Attach(item.Items, sub);
+			sub.Source = ToSubItems(value);
 
 			return item;
 		}
@@ -107,6 +113,8 @@ namespace O2Handler.Wpf
 
 		void RemoveNode(ItemCollection items, TreeViewItem item)
 		{
+			subItems[(T)item.Tag].ClearSource();
+			subItems.Remove((T)item.Tag);
 			// Copied to an array because the recursive call removes from the collection being
 			// walked.
 			foreach (TreeViewItem i in item.Items.Cast<TreeViewItem>().ToArray()) {
