@@ -41,6 +41,30 @@ namespace O2Handler.ShellNamespace
 			get { return this.node.ItemIdList; }
 		}
 
+		/// <summary>
+		/// Null for items outside the file system; Delete and Paste (ShellFileExtension) act on it.
+		/// </summary>
+		[NodeProperty]
+		protected FrozenLib.IO.LocalPath FilePath
+		{
+			get { return this.node.FilePath; }
+		}
+
+		[NodeMethod(NodeMethodModes.RunCurrent)]
+		protected void Open()
+		{
+			ShellUtilityEx.ShellExecute(this.node.ItemIdList, string.Empty, null, ShowWindowCommands.SW_SHOWNORMAL);
+		}
+
+		/// <summary>
+		/// Local files link their ShowProperty here: the shell's properties dialog of the item.
+		/// </summary>
+		[NodeMethod(NodeMethodModes.RunCurrent)]
+		protected void ShowProperty()
+		{
+			ShellUtilityEx.ShellExecute(this.node.ItemIdList, string.Empty, "properties", ShowWindowCommands.SW_SHOWNORMAL);
+		}
+
 		[NodeProperty]
 		protected IImageLoader Icon
 		{

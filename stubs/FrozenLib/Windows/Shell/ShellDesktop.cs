@@ -4,9 +4,11 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
+using System.Text;
 using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Media.Imaging;
+using FrozenLib.IO;
 using FrozenLib.Threading;
 using FrozenLib.Windows.Com;
 using FrozenLib.Windows.Win32;
@@ -101,6 +103,21 @@ namespace FrozenLib.Windows.Shell
 			{
 				ShellUtility.SHFILEINFO info;
 				return GetInfo(ShellUtility.SHGFI_DISPLAYNAME, out info) ? info.szDisplayName : string.Empty;
+			}
+		}
+
+		/// <summary>
+		/// The item's file system path, or null when it has none (virtual items).
+		/// </summary>
+		public LocalPath FilePath
+		{
+			get
+			{
+				var path = new StringBuilder(ShellUtility.MAX_PATH);
+				using (var pidl = new CoTaskMemRef(id.ToBytes()))
+				{
+					return SHGetPathFromIDList(pidl.Value, path) ? LocalPath.TryParse(path.ToString()) : null;
+				}
 			}
 		}
 
@@ -357,6 +374,9 @@ namespace FrozenLib.Windows.Shell
 
 		[DllImport("shell32.dll")]
 		static extern int SHGetDesktopFolder(out IShellFolder ppshf);
+
+		[DllImport("shell32.dll", CharSet = CharSet.Unicode)]
+		static extern bool SHGetPathFromIDList(IntPtr pidl, StringBuilder pszPath);
 
 		[DllImport("shell32.dll")]
 		static extern int SHCreateItemFromIDList(IntPtr pidl, [In] ref Guid riid, out IShellItemImageFactory ppv);

@@ -11,8 +11,8 @@ using FrozenLib.Windows.Win32;
 namespace FrozenLib.Windows.Shell
 {
 	/// <summary>
-	/// Which icon a file icon is: the file's own, or the plain icon of a file or a folder of that
-	/// name (the file need not exist).
+	/// Which icon a file icon is: the file's own, or for File and Folder the icon of the file or
+	/// folder when it exists, else the plain icon of a file or a folder of that name.
 	/// </summary>
 	public enum FileIconKinds
 	{
@@ -26,6 +26,7 @@ namespace FrozenLib.Windows.Shell
 	/// </summary>
 	public enum ShowWindowCommands
 	{
+		SW_SHOWNORMAL = 1,
 	}
 
 	/// <summary>
@@ -117,7 +118,7 @@ namespace FrozenLib.Windows.Shell
 			if (filePath == null) throw new ArgumentNullException("filePath");
 			var flags = SHGFI_ICON | (IconSizeExt.FromSize(size) == IconSize.Small ? SHGFI_SMALLICON : SHGFI_LARGEICON);
 			uint attributes = 0;
-			if (kind != FileIconKinds.None)
+			if (kind != FileIconKinds.None && !System.IO.File.Exists(filePath) && !System.IO.Directory.Exists(filePath))
 			{
 				flags |= SHGFI_USEFILEATTRIBUTES;
 				attributes = kind == FileIconKinds.Folder ? FILE_ATTRIBUTE_DIRECTORY : FILE_ATTRIBUTE_NORMAL;
