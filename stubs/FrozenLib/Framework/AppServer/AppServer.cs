@@ -2,6 +2,7 @@
 using System;
 using System.IO;
 using System.IO.Pipes;
+using System.Runtime.InteropServices;
 using System.Security.AccessControl;
 using System.Security.Principal;
 using System.Threading;
@@ -117,12 +118,19 @@ namespace FrozenLib.Framework.AppServer
 			using (var pipe = new NamedPipeClientStream(".", pipeName, PipeDirection.Out))
 			{
 				pipe.Connect(timeout);
+				// The running instance may bring its window to the front for this launch.
+				if (Environment.OSVersion.Platform == PlatformID.Win32NT) AllowSetForegroundWindow(ASFW_ANY);
 				var writer = new BinaryWriter(pipe);
 				writer.Write(args.Length);
 				foreach (var arg in args) writer.Write(arg);
 				writer.Flush();
 			}
 		}
+
+		const int ASFW_ANY = -1;
+
+		[DllImport("user32.dll")]
+		static extern bool AllowSetForegroundWindow(int dwProcessId);
 
 		/// <summary>
 		/// On Windows only the current user may open the pipe, and never over the network.
