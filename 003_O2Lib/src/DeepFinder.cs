@@ -142,10 +142,10 @@ namespace O2Lib
 
             
             // Priority rounds: keep expanding whole levels while the visited node count and the
-            // batched folder count stay within UsePriorityNodeCount. Everything gathered is then
+            // batched folder count stay within UsePriorityFolderCount. Everything gathered is then
             // searched in one batch.
             count = 0;
-            while (targetsCurrent.Count != 0 && count <= this.config.UsePriorityNodeCount && targetsSearch.Count <= this.config.UsePriorityNodeCount)
+            while (targetsCurrent.Count != 0 && count <= this.config.UsePriorityNodeCount && targetsSearch.Count <= this.config.UsePriorityFolderCount)
             {
                 foreach (var _ in this.Cycle(time, targetsCurrent, targetsNext, targetsSearch, null))
                 {

@@ -159,14 +159,14 @@ namespace O2Lib
         }
 
         /// <summary>
-        /// Tabs and carriage returns are removed so each input stays on one line of the child's
-        /// input.
+        /// Tabs, carriage returns and line feeds are removed so each input stays on one line of
+        /// the child's input.
         /// </summary>
         protected static string NormalizeInput(string value)
         {
             value = value.Replace("\t", "");
             value = value.Replace("\r", "");
-            value = value.Replace("\r", "");
+            value = value.Replace("\n", "");
 
             return value;
         }

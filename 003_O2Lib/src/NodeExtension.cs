@@ -132,8 +132,10 @@ namespace O2Lib
 					return;
 				}
 
-				// Reached with table null after AddAny would throw, so AddAny must come after the
-				// non-null lists.
+				// After AddAny, further lists are ignored as in Add.
+				if (this.table == null)
+					return;
+
 				table.UnionWith(nsList);
 			}
 
@@ -564,10 +566,7 @@ namespace O2Lib
 		{
 		}
 
-		/// <summary>
-		/// The digit 0 is not in the allowed set, so a name containing it does not match.
-		/// </summary>
-		static Regex nameRegex = new Regex(@"^Get([A-Za-z1-9_]+)$", RegexOptions.Compiled);
+		static Regex nameRegex = new Regex(@"^Get([A-Za-z0-9_]+)$", RegexOptions.Compiled);
 
 		internal string GetName(string memberName, Type valueType)
 		{

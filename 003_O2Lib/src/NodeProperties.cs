@@ -320,10 +320,9 @@ namespace O2Lib
                 LocationNameItem[] parentValue;
                 if (LocationNames.TryGetValue(p, out parentValue))
                 {
-                    // The parent's array is reversed in place so the final Reverse restores its
-                    // order; this also changes the array held by that parent.
-                    Array.Reverse(parentValue);
-                    result.AddRange(parentValue);
+                    // Added reversed (a copy) so the final Reverse restores its order; the
+                    // parent's own array is left as it is.
+                    result.AddRange(parentValue.Reverse());
                     break;
                 }
 

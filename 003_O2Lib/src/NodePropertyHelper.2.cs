@@ -287,9 +287,8 @@ namespace O2Lib
 				get
 				{
 					ParameterInfo[] ps = this.method.GetParameters();
-					// Still has the by-ref type here, so a registration check may not match a
-					// plain type.
-					return ps[0].ParameterType;
+					// The out parameter is a by-ref type; its element type is the value type.
+					return ps[0].ParameterType.GetElementType();
 				}
 			}
 

@@ -62,8 +62,7 @@ namespace O2Handler.LocalFileSystem
 			return LocalFileRoot.NamespaceId.CreateSubId(null, new NodeId(null, IOUtility.SaveToString<LocalFileExecuteInfo>(this)));
 		}
 		/// <summary>
-		/// UserName is not among the checked fields. A parse error in any template counts as not
-		/// needing binding.
+		/// A parse error in any template counts as not needing binding.
 		/// </summary>
 		public bool IsMustBind()
 		{
@@ -72,6 +71,7 @@ namespace O2Handler.LocalFileSystem
 				return new BindableString(FilePath).MustBind
 					|| new BindableString(Arguments).MustBind
 					|| new BindableString(Verb).MustBind
+					|| new BindableString(UserName).MustBind
 					|| new BindableString(Password).MustBind
 					|| new BindableString(WorkingDirectory).MustBind;
 			}

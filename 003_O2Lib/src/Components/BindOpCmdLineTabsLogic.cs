@@ -85,11 +85,10 @@ namespace O2Lib.Components
             nodes[0] = new INode[OpCmdLine.Parts.Count];
             nodes[1] = new INode[1];
             int n = 0;
-            // The loop index goes unused; n walks Parts in stored order, so nodes[0] keeps stored
-            // order rather than relocated order.
+            // nodes[0] holds every part's Target in relocated order.
             foreach (var index in OpCmdLine.GetRelocatedParts())
             {
-                nodes[0][n] = OpCmdLine.Parts[n].Target;
+                nodes[0][n] = OpCmdLine.Parts[index].Target;
                 n++;
             }
             nodes[1][0] = new InputTextNsNode(OpCmdLine.ToRelocatedIndex(OpCmdLine.ActivePartIndex).ToString());
@@ -244,9 +243,8 @@ namespace O2Lib.Components
                     goto case ArgumentsModes.ActivePartNodes;
 
                 case ArgumentsModes.FirstPartAndKeyword:
-                    // This uses Parts[0] by stored index, while GetFirstPartSelectedNodes uses
-                    // relocated position 0.
-                    return new[] { OpCmdLine.Parts[0] };
+                    // The part at relocated position 0, as GetFirstPartSelectedNodes uses.
+                    return new[] { OpCmdLine.Parts[OpCmdLine.FromRelocatedIndex(0)] };
             }            
         }
 

@@ -85,7 +85,7 @@ namespace O2Lib.Namespaces {
 		internal static bool IsCommonName(string[] names) {
 			for (int i = 1; i < names.Length; i++) {
 				if (names[i] != names[0]) {
-					return true;
+					return false;
 				}
 			}
 			return true;
