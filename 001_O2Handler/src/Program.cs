@@ -659,10 +659,10 @@ namespace O2Handler
 			lock ( saveLock )
 			{
 				LocalPath filePath_tmp = filePath + ".tmp";
-				// The backup name is built from the ".tmp" name's file name plus today's date, so
+				// The backup name is built from the file's own name plus today's date, so
 				// every save on the same day targets one backup file; the existing one is deleted
 				// first so only the last pre-save copy of the day is kept.
-				LocalPath filePath_backup = filePath.Parent["backup"][filePath_tmp.Name] / LocalPath.ToPathFromDate( DateTime.Today ) + ".xml";
+				LocalPath filePath_backup = filePath.Parent["backup"][filePath.Name] / LocalPath.ToPathFromDate( DateTime.Today ) + ".xml";
 
 				// Writing to a temporary file first means a failed serialization leaves the
 				// current file untouched; it is only replaced after the full write succeeds.

@@ -46,9 +46,7 @@ namespace O2Handler.Wpf
 			get { return this.target; }
 			set
 			{
-				// This checks the current field, not the incoming value, so passing null gets past
-				// it.
-				if (target == null)
+				if (value == null)
 					throw new ArgumentNullException("target");
 				// Cancels any preview load still running before the new one starts, so an old
 				// result can't attach over the new target.

@@ -24,13 +24,13 @@ namespace O2Handler.Wpf.Common
 			private readonly NotifySetRef<T>         source = new NotifySetRef<T>();
 
 			/// <summary>
-			/// Items already in the source before binding are not copied; the collection only
-			/// follows later Added and Removed events.
+			/// The handlers go on the ref before its source is set, so items already in the source
+			/// are copied as well as later Added and Removed events.
 			/// </summary>
 			public Impl(INotifySet<T> source, ObservableCollection<T> items)
 			{
-				source.Added   += source_Added;
-				source.Removed += source_Removed;
+				this.source.Added   += source_Added;
+				this.source.Removed += source_Removed;
 
 				this.items    = items;
 				this.source.Source = source;

@@ -104,8 +104,8 @@ namespace O2Handler.Wpf.PreviewUIs
 			panelRights.Children.Add(firstBox.Element);
 
 			UpdateControlSize();
-			// The viewport covers the shown count plus prefetch on both sides.
-			viewportList.ViewRadius = config.ShowCount + config.PrefetchCount + config.PrefetchCount;
+			// The viewport covers the shown count plus the prefetch and cache counts.
+			viewportList.ViewRadius = config.ShowCount + config.PrefetchCount + config.CacheCount;
 		}
 
 		#region Methods
@@ -287,7 +287,7 @@ namespace O2Handler.Wpf.PreviewUIs
 		void UpdateOutside()
 		{
 			int startIndex = 0;
-			while (startIndex < uiBoxes.Items.Count) {
+			while (startIndex < uiBoxes.Items.Count - 1) {
 				if (uiBoxes.Items[startIndex].IsUIExists) {
 					break;
 				}
