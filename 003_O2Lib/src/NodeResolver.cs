@@ -322,8 +322,8 @@ namespace O2Lib
 
 			while (node != null)
 			{
-				// False only for the start node, so its first step always counts toward the limit.
-				bool isMatchParent = id != node.Id;
+				// True when the node is the one its child named as parent (and for the start node).
+				bool isMatchParent = id.Equals(node.Id);
 
 				yield return node;
 

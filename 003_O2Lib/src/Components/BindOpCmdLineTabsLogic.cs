@@ -336,9 +336,8 @@ namespace O2Lib.Components
             foreach (var node in nodes)
             {
                 var group = NodeProperties.Group.GetValue(node);
-                // A single node without a group cancels the whole command, and nothing is
-                // filtered.
-                if (group == null) return;
+                // Nodes without a group are skipped; the others still give their groups.
+                if (group == null) continue;
                 groups.Add(group);
             }
             if (groups.Count == 0) return;

@@ -36,7 +36,7 @@ namespace O2Lib.NodeSelectors
             this.NoHeadCount = new int[items.Count];
             this.MaxLength = new int[items.Count];
             this.FirstHitFirst = new bool[items.Count];
-            this.TargetLength = int.MinValue;
+            this.TargetLength = int.MaxValue;
 
             for (int i = 0; i < items.Count; i++)
             {
@@ -71,8 +71,9 @@ namespace O2Lib.NodeSelectors
             if (CompareImpl(this.FirstHitFirst, other.FirstHitFirst, out result))
                 return result;
 
+            // Negated as NoHeadCount, so the shorter target ranks higher, as in O2MatchPriority.
             if (CompareImpl(this.TargetLength, other.TargetLength, out result))
-                return result;
+                return -result;
 
             // Always 0 at this point, because every earlier step found equality.
             return result;
