@@ -343,11 +343,17 @@ namespace O2.Tests
 			/// <summary>Runs on the main thread, as the window's handlers run.</summary>
 			public T Run<T>(Func<T> func)
 			{
+				return On(main, func);
+			}
+
+			/// <summary>Runs func on thread and waits for its result.</summary>
+			public static T On<T>(IMainThread thread, Func<T> func)
+			{
 				var result = default(T);
 				Exception error = null;
 				using (var done = new ManualResetEventSlim())
 				{
-					main.QueueWork(() =>
+					thread.QueueWork(() =>
 					{
 						try
 						{

@@ -1,7 +1,5 @@
 using System;
 using System.Linq;
-using System.Runtime.ExceptionServices;
-using System.Threading;
 using FrozenLib.Model;
 using FrozenLib.Model.UIModel;
 using FrozenLib.Threading;
@@ -36,7 +34,7 @@ namespace O2.Tests
 			try
 			{
 				int removed = 0;
-				var viewport = On(popup, () =>
+				var viewport = CmdLineUILogicTests.App.On(popup, () =>
 				{
 					var results = new ListUIRef<FinderResult> { Source = new AsyncListUIProxy<FinderResult>(popup, main, app.Logic.ListUI) };
 					var view = new FocusedListViewport<FinderResult>(results.ToFocusedList()) { ViewRadius = 1 };
@@ -57,42 +55,15 @@ namespace O2.Tests
 				Assert.Equal(6, all.Length);
 				Assert.Equal(2, app.Run(() => app.Logic.ListUI.FocusedIndex));
 				// Work queued to the popup runs in order, so it has caught up with the moves.
-				Assert.Equal(new[] { all[1], all[2], all[3] }, On(popup, () => viewport.Items.Select(r => r.Node.Id).ToArray()));
-				Assert.Equal(1, On(popup, () => viewport.FocusedIndex));
+				Assert.Equal(new[] { all[1], all[2], all[3] }, CmdLineUILogicTests.App.On(popup, () => viewport.Items.Select(r => r.Node.Id).ToArray()));
+				Assert.Equal(1, CmdLineUILogicTests.App.On(popup, () => viewport.FocusedIndex));
 				// Each move past the first window dropped one item only.
-				Assert.Equal(3, On(popup, () => removed));
+				Assert.Equal(3, CmdLineUILogicTests.App.On(popup, () => removed));
 			}
 			finally
 			{
 				popup.Shutdown();
 			}
-		}
-
-		static T On<T>(IMainThread thread, Func<T> func)
-		{
-			var result = default(T);
-			Exception error = null;
-			using (var done = new ManualResetEventSlim())
-			{
-				thread.QueueWork(() =>
-				{
-					try
-					{
-						result = func();
-					}
-					catch (Exception ex)
-					{
-						error = ex;
-					}
-					finally
-					{
-						done.Set();
-					}
-				});
-				if (!done.Wait(TimeSpan.FromSeconds(20))) throw new TimeoutException();
-			}
-			if (error != null) ExceptionDispatchInfo.Capture(error).Throw();
-			return result;
 		}
 	}
 }
