@@ -235,7 +235,7 @@ namespace O2Lib {
 					if (i != 0) {
 						result.Append(",");
 					}
-					result.Append(this.subId[i].ToString());
+					result.Append(this.subId[i]);
 				}
 				result.Append("}");
 			}

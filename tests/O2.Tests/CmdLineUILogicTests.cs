@@ -96,7 +96,7 @@ namespace O2.Tests
 		#region Run
 
 		[Fact]
-		public void RunErrorsGoToTheErrorEventAndNothingIsRecorded()
+		public void RunErrorsGoToTheErrorEventAndNothingRuns()
 		{
 			var app = new App();
 			var ping = app.Run(() => app.CmdDB.Root.CreateSubNode("Ping", App.PingId));

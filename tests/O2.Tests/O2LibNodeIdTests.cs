@@ -12,6 +12,7 @@ namespace O2.Tests
 		{
 			var id = NodeId.Root["Cmd"].CreateSubId("a<&>", NodeId.Create("x"), NodeId.Root["y"]);
 			Assert.Equal("root/Cmd/a<&>{x,root/y}", id.ToString());
+			Assert.Equal("root/Cmd/a{x,}", NodeId.Root["Cmd"].CreateSubId("a", NodeId.Create("x"), null).ToString());
 
 			// As an id name holds it (one line of XML text).
 			var fromText = IOUtility.LoadFromString<NodeIdXml>(IOUtility.SaveToString(id.ToXml())).ToNodeId();

@@ -30,13 +30,15 @@ namespace FrozenLib.Threading
 
 	/// <summary>
 	/// Runs work on pool threads, at most one per processor at once, higher levels first. An
-	/// exception from the work is written to the trace and does not stop the pool.
+	/// exception from the work is written to the trace and does not stop the pool. Once stopped
+	/// it takes no more queued work.
 	/// </summary>
 	internal sealed class PoolQueue
 	{
 		private readonly LevelQueue queue = new LevelQueue();
 		private readonly int maxRunning = Math.Max(2, Environment.ProcessorCount);
 		private int running;
+		private bool isStopped;
 
 		public void Enqueue(Action work, WorkLevel level)
 		{
@@ -44,10 +46,20 @@ namespace FrozenLib.Threading
 			lock (queue)
 			{
 				queue.Add(work, level);
-				if (running >= maxRunning) return;
+				if (running >= maxRunning || isStopped) return;
 				running++;
 			}
 			ThreadPool.QueueUserWorkItem(Worker);
+		}
+
+		/// <summary>Takes no more queued work and waits until the works already running have ended.</summary>
+		public void Stop()
+		{
+			lock (queue)
+			{
+				isStopped = true;
+				while (running != 0) Monitor.Wait(queue);
+			}
 		}
 
 		private void Worker(object state)
@@ -57,10 +69,11 @@ namespace FrozenLib.Threading
 				Action work;
 				lock (queue)
 				{
-					work = queue.Take();
+					work = isStopped ? null : queue.Take();
 					if (work == null)
 					{
 						running--;
+						Monitor.PulseAll(queue);
 						return;
 					}
 				}

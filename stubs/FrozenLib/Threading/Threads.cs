@@ -1,5 +1,7 @@
 // Part of the stand-in for FrozenLib, the maker's library: written from its callers in this repository.
 using System;
+using System.Collections.Generic;
+using System.Diagnostics;
 using FrozenLib.Threading.WorkFlowTasks;
 
 namespace FrozenLib.Threading
@@ -68,6 +70,12 @@ namespace FrozenLib.Threading
 		/// <summary>One pool shared by every owner, so the levels order all background work.</summary>
 		private static readonly PoolQueue pool = new PoolQueue();
 
+		/// <summary>
+		/// Callbacks of ended works not yet run. Each is also queued to its owner; whichever comes
+		/// first runs it.
+		/// </summary>
+		private static readonly List<Callback> callbacks = new List<Callback>();
+
 		private readonly IMainThread owner;
 
 		public BGThreads(IMainThread owner)
@@ -100,14 +108,64 @@ namespace FrozenLib.Threading
 				}
 				finally
 				{
-					if (callback != null) owner.QueueWork(callback, level);
+					if (callback != null)
+					{
+						var queued = new Callback(owner, callback);
+						lock (callbacks) callbacks.Add(queued);
+						owner.QueueWork(queued.Run, level);
+					}
 				}
 			}, level);
+		}
+
+		/// <summary>
+		/// On the owner's thread: the pool takes no more queued work, the works already running
+		/// end, and then their callbacks for this owner run here, in the order the works ended. A
+		/// callback that throws is written to the trace and does not stop the others.
+		/// </summary>
+		internal static void Stop(IMainThread owner)
+		{
+			pool.Stop();
+			List<Callback> left;
+			lock (callbacks) left = callbacks.FindAll(c => c.Owner == owner);
+			foreach (var callback in left)
+			{
+				try
+				{
+					callback.Run();
+				}
+				catch (Exception ex)
+				{
+					Trace.WriteLine(ex);
+				}
+			}
 		}
 
 		public IWorkFlowTask BGInvoke(Action work)
 		{
 			return WorkFlowBase.BGInvoke(this, work);
+		}
+
+		private sealed class Callback
+		{
+			public readonly IMainThread Owner;
+			private readonly Action action;
+
+			public Callback(IMainThread owner, Action action)
+			{
+				Owner = owner;
+				this.action = action;
+			}
+
+			/// <summary>Runs the callback the first time only.</summary>
+			public void Run()
+			{
+				lock (callbacks)
+				{
+					if (!callbacks.Remove(this)) return;
+				}
+				action();
+			}
 		}
 	}
 }

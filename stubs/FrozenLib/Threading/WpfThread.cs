@@ -65,12 +65,6 @@ namespace FrozenLib.Threading
 			get { return dispatcher.CheckAccess(); }
 		}
 
-		/// <summary>Number of begun works not yet ended.</summary>
-		public int WorkCount
-		{
-			get { return workCount; }
-		}
-
 		/// <summary>Runs the loop until Shutdown; on the thread itself.</summary>
 		internal void Run()
 		{

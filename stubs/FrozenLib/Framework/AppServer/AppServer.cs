@@ -46,7 +46,8 @@ namespace FrozenLib.Framework.AppServer
 		}
 
 		/// <summary>
-		/// Asks the works to stop, lets the program clean up, then ends the main loop; once only.
+		/// Stops the background pool (the works already running end and their callbacks run here),
+		/// asks the works to stop, lets the program clean up, then ends the main loop; once only.
 		/// </summary>
 		public void Shutdown()
 		{
@@ -57,6 +58,7 @@ namespace FrozenLib.Framework.AppServer
 			}
 			if (isShuttingDown) return;
 			isShuttingDown = true;
+			BGThreads.Stop(mainThread);
 			if (QueryStopWorks != null) QueryStopWorks(this, EventArgs.Empty);
 			if (Exit != null) Exit(this, EventArgs.Empty);
 			mainThread.Shutdown();

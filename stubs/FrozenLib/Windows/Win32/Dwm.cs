@@ -73,11 +73,9 @@ namespace FrozenLib.Windows.Win32
 		public class Properties
 		{
 			public RECT? RectDestination { get; set; }
-			public RECT? RectSource { get; set; }
 			/// <summary>From 0 (transparent) to 1 (opaque).</summary>
 			public double? Opacity { get; set; }
 			public bool? Visible { get; set; }
-			public bool? SourceClientAreaOnly { get; set; }
 		}
 
 		IntPtr thumbnail;
@@ -106,11 +104,6 @@ namespace FrozenLib.Windows.Win32
 				native.dwFlags |= DWM_TNP_RECTDESTINATION;
 				native.rcDestination = properties.RectDestination.Value;
 			}
-			if (properties.RectSource.HasValue)
-			{
-				native.dwFlags |= DWM_TNP_RECTSOURCE;
-				native.rcSource = properties.RectSource.Value;
-			}
 			if (properties.Opacity.HasValue)
 			{
 				native.dwFlags |= DWM_TNP_OPACITY;
@@ -120,11 +113,6 @@ namespace FrozenLib.Windows.Win32
 			{
 				native.dwFlags |= DWM_TNP_VISIBLE;
 				native.fVisible = properties.Visible.Value;
-			}
-			if (properties.SourceClientAreaOnly.HasValue)
-			{
-				native.dwFlags |= DWM_TNP_SOURCECLIENTAREAONLY;
-				native.fSourceClientAreaOnly = properties.SourceClientAreaOnly.Value;
 			}
 			Marshal.ThrowExceptionForHR(DwmUpdateThumbnailProperties(thumbnail, ref native));
 		}
@@ -137,10 +125,8 @@ namespace FrozenLib.Windows.Win32
 		}
 
 		const uint DWM_TNP_RECTDESTINATION = 0x01;
-		const uint DWM_TNP_RECTSOURCE = 0x02;
 		const uint DWM_TNP_OPACITY = 0x04;
 		const uint DWM_TNP_VISIBLE = 0x08;
-		const uint DWM_TNP_SOURCECLIENTAREAONLY = 0x10;
 
 		// dwmapi.h declares its structs under pshpack1.h: packed, no padding after opacity.
 		[StructLayout(LayoutKind.Sequential, Pack = 1)]
