@@ -18,7 +18,6 @@ namespace FrozenLib.Threading
 		private readonly HashSet<Timer> timers = new HashSet<Timer>();
 		private DispatcherFrame frame;
 		private bool isShutdown;
-		private int workCount;
 
 		private WpfThread(Dispatcher dispatcher)
 		{
@@ -134,14 +133,13 @@ namespace FrozenLib.Threading
 			return cancel;
 		}
 
+		/// <summary>No caller reads the count of begun works, so none is kept.</summary>
 		public void WorkBegin()
 		{
-			Interlocked.Increment(ref workCount);
 		}
 
 		public void WorkEnd()
 		{
-			Interlocked.Decrement(ref workCount);
 		}
 
 		public bool WaitForNext(TimeLimit limit)
