@@ -41,7 +41,7 @@ namespace O2StartupManager
 			ExePath = exePath;
 
 			// Only .lnk files are listed; other files in the startup folder are ignored.
-			var vShortcutFiles = startupPath.Files.Where(i => i.Extension == ".lnk");
+			var vShortcutFiles = startupPath.Files.Where(i => string.Equals(i.Extension, ".lnk", StringComparison.OrdinalIgnoreCase));
 
 			foreach (var f in vShortcutFiles) {
 				// A shortcut that cannot be loaded is skipped, so one bad file does not stop the
