@@ -44,5 +44,21 @@ namespace O2.Tests
 			Assert.Equal(expected, loader.GetValue());
 			loader.Dispose();
 		}
+
+		[Fact]
+		public void AValueLoadedInTheBackgroundIsNotLoadedAgainByGetValue()
+		{
+			var bg = TestApp.CreateRoot().Resolver.BG;
+			var loads = 0;
+			var loader = new AsyncValueLoader<int>(bg, () => Interlocked.Increment(ref loads));
+			using (var loaded = new ManualResetEventSlim())
+			{
+				loader.Loaded += (sender, e) => loaded.Set();
+				loader.TryGetValue();
+				Assert.True(loaded.Wait(TimeSpan.FromSeconds(20)));
+			}
+			Assert.Equal(1, loader.GetValue());
+			Assert.Equal(1, loads);
+		}
 	}
 }

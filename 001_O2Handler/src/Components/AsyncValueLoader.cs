@@ -26,7 +26,9 @@ namespace O2Handler.Components
 			{
 				lock( lockKey )
 				{
+					if( this.load == null ) { return; }
 					this.value = load();
+					this.load = null;
 				}
 			};
 
@@ -42,9 +44,10 @@ namespace O2Handler.Components
 
 		public T GetValue()
 		{
-			// Runs the load on the calling thread and blocks until it finishes. Later calls return
-			// the stored value.
-			if( this.load != null ) { this.load(); this.load = null; }
+			// Runs the load on the calling thread and blocks until it finishes, unless it has already
+			// run. Later calls return the stored value.
+			var load = this.load;
+			if( load != null ) { load(); this.load = null; }
 			return this.value;
 		}
 
@@ -59,8 +62,7 @@ namespace O2Handler.Components
 		public bool TryGetValue( out T value )
 		{
 			value = TryGetValue();
-			// True only after GetValue has run on this instance. A finished background load alone
-			// does not change the result.
+			// True once the load has run, through GetValue or in the background.
 			return this.load == null;
 		}
 

@@ -69,7 +69,7 @@ namespace O2Handler.Components
 			var filePath = (string)NodeProperties.FilePath.Resolve(resolver, folder);
 			if (filePath != null)
 			{
-				var arguments = string.Format("/e,{0}", filePath);
+				var arguments = BindableString.Escape(string.Format("/e,{0}", filePath));
 				return LocalFileExecuteInfo.FromBindableStrings(explorer, arguments).ToNodeId();
 			}
 

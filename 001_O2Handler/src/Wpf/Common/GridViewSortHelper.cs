@@ -56,8 +56,9 @@ namespace O2Handler.Wpf.Common
 		private void listView_ColumnHeaderClick(object sender, RoutedEventArgs e)
 		{
 			var header = e.OriginalSource as GridViewColumnHeader;
-			// Other buttons inside the list also raise Click, so only column headers are handled.
-			if (header == null) { return; }
+			// Other buttons inside the list also raise Click, so only column headers are handled;
+			// the filler header right of the last column has no column.
+			if (header == null || header.Column == null) { return; }
 
 			var column = header.Column;
 			// Clicking the same column again reverses the direction; a new column resets the old

@@ -68,8 +68,8 @@ namespace O2Handler.Wpf.Common
 			var view = (NodeIdView)d;
 
 			view.factory = (INodeIdViewFactory)e.NewValue;
-			// Rebuilds the inner view from the id stored while no factory was set.
-			view.SetNodeId( view.nodeID );
+			// Rebuilds the inner view from the current id.
+			view.SetNodeId( view.NodeId );
 		}
 
 		/// <summary>
@@ -84,7 +84,8 @@ namespace O2Handler.Wpf.Common
 		private void SetNodeId( NodeId value )
 		{
 			// Without a factory, the id is only stored and no view is created.
-			if( this.factory == null ) { this.nodeID = value; return; }
+			this.nodeID = value;
+			if( this.factory == null ) { return; }
 			
 			if( value == null ) { SetNodeIdView( null ); return; }
 

@@ -89,6 +89,7 @@ namespace O2Handler.Wpf.PreviewUIs
 		{
 			// A composition change drops the thumbnail registration, so it is rebuilt from
 			// scratch.
+			this.IsExists = DwmApi.IsCompositionEnabled;
 			TryUnload();
 			TryLoad();
 		}
