@@ -116,7 +116,7 @@ namespace O2Handler
       get { return minIconCacheCount; }
       set {
         // Only negative counts are rejected; zero is accepted.
-        if (value < 0) throw new ArgumentNullException("value");
+        if (value < 0) throw new ArgumentOutOfRangeException("value");
         minIconCacheCount = value;
       }
     }

@@ -51,9 +51,7 @@ namespace O2Handler
 						}
 						prev = now;
 
-						// The time is read from the clock a second time here, so it can differ
-						// slightly from now. hh is a 12-hour clock.
-						writer.WriteLine(string.Format("{0:yyyy/MM/dd hh:mm:ss`ff} {1}", DateTime.Now, message));
+						writer.WriteLine(string.Format("{0:yyyy/MM/dd HH:mm:ss`ff} {1}", now, message));
 					}
 				}
 			}

@@ -111,10 +111,12 @@ namespace O2Handler.Components
 					homeUri = homeUri.Substring(0, pathHead);
 			}
 			// With no shared prefix, the scheme and authority of the result URI are used as the
-			// home.
+			// home, unless their normalised form is not how the result URI begins.
 			if (homeUri.Length == 0 && Uri.IsWellFormedUriString(resultUri, UriKind.Absolute))
 				homeUri = new UriBuilder(resultUri) { Fragment = string.Empty, Path = string.Empty, Query = string.Empty }.
 					Uri.ToString();
+			if (!resultUri.StartsWith(homeUri, StringComparison.OrdinalIgnoreCase))
+				homeUri = string.Empty;
 			// 変数名の作成。
 			var varName = o.InputText.Name;
 			// A keyword that is itself an absolute URI is bound to the URI variable instead of the
@@ -138,8 +140,7 @@ namespace O2Handler.Components
 			var sb = new StringBuilder();
 			sb.Append(homeUri);
 			sb.Append("{1?<");
-			// This relies on homeUri being a prefix of resultUri, which holds after the trimming
-			// above.
+			// This relies on homeUri being a prefix of resultUri, which the checks above ensure.
 			resultUri = resultUri.Substring(homeUri.Length);
 			sb.Append(resultUri.
 				Replace(matchedKeywordCore.Text, ("{" + encodingText + "}"),

@@ -19,7 +19,7 @@ namespace O2Handler.Configs
             set
             {
                 // Zero is accepted and only negative values are rejected.
-                if (value < 0) throw new ArgumentNullException("value");
+                if (value < 0) throw new ArgumentOutOfRangeException("value");
                 this.minYomiCacheCount = value;
             }
         }

@@ -19,15 +19,24 @@ namespace O2Handler.Namespaces
 
         /// <summary>
         /// Each Process is disposed when enumeration moves past it, after the ProcessNode has been
-        /// consumed. A ProcessNode must therefore read whatever it needs from the process when it
-        /// is created.
+        /// consumed, and the rest when enumeration ends early. A ProcessNode must therefore read
+        /// whatever it needs from the process when it is created.
         /// </summary>
         protected override IEnumerable<INode> GetSubNodesOverride()
         {
-            foreach (var process in Process.GetProcesses())
+            var processes = Process.GetProcesses();
+            try
             {
-                yield return new ProcessNode(this, process);
-                process.Dispose();
+                foreach (var process in processes)
+                {
+                    yield return new ProcessNode(this, process);
+                    process.Dispose();
+                }
+            }
+            finally
+            {
+                foreach (var process in processes)
+                    process.Dispose();
             }
         }
 

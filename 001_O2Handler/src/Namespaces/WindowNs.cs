@@ -92,7 +92,7 @@ namespace O2Handler.Namespaces
         {
             // Groups windows by the executable path of the owning process; reading MainModule can
             // throw for processes that have exited or cannot be accessed.
-            get { return Process.GetProcessById(window.ProcessId).MainModule.FileName; }
+            get { using (var process = Process.GetProcessById(window.ProcessId)) return process.MainModule.FileName; }
         }
 
         [NodeProperty]

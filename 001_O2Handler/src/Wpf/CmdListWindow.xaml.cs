@@ -101,11 +101,9 @@ namespace O2Handler.Wpf
         {
             e.Handled = true;
 
-            // A drag that starts from this list is ignored here, so dropEffect keeps its old value
-            // and a command cannot be dropped back onto its own folder's list.
-            if (itemsViewDropSourceHelper.IsDrag) return;
-
-            dropEffect = GetEffect(e.Data);
+            // A drag that starts from this list gets no effect, so a command cannot be dropped
+            // back onto its own folder's list.
+            dropEffect = itemsViewDropSourceHelper.IsDrag ? DragDropEffects.None : GetEffect(e.Data);
             // The effect is computed once on enter and reused on every DragOver, so the data is
             // not resolved again on each mouse move.
             e.Effects = dropEffect & e.AllowedEffects;

@@ -15,8 +15,8 @@ namespace O2Handler.Wpf
         public HiddenOwnerWindow()
         {
             InitializeComponent();
-            // Closing is always cancelled so the owner window outlives everything it owns; Attach
-            // is what closes it.
+            // Closing is cancelled so the owner window outlives everything it owns; Attach lifts
+            // this and closes it when the owned window has closed.
             this.Closing += new System.ComponentModel.CancelEventHandler( HiddenOwnerWindow_Closing );
             // Showing once creates the native window handle, then hiding keeps it off screen and
             // off the taskbar while still usable as an owner.
@@ -40,7 +40,11 @@ namespace O2Handler.Wpf
 
             // The hidden owner is released when the owned window closes, so each Attach leaves no
             // extra window behind.
-            window.Closed += ( sender, e ) => owner.Close();
+            window.Closed += ( sender, e ) =>
+            {
+                owner.Closing -= owner.HiddenOwnerWindow_Closing;
+                owner.Close();
+            };
         }
     }
 }

@@ -86,11 +86,12 @@ namespace O2Handler.Components.KeyCommands
 		#region IDisposable メンバ
 
 		/// <summary>
-		/// Disposing the hotkeys ends global key capture, but the handlers stay attached to
-		/// keyCommands.
+		/// Detaches from keyCommands and disposes the hotkeys, which ends global key capture.
 		/// </summary>
 		public void Dispose()
 		{
+			keyCommands.CommandAdded -= keyCommands_CommandAdded;
+			keyCommands.CommandRemoved -= keyCommands_CommandRemoved;
 			hotkeys.Dispose();
 		}
 

@@ -74,7 +74,7 @@ namespace O2Handler.Components.NodeExtensions
 
 		static string GetFixedName(string name, string description)
 		{
-			var regex = new Regex(@"^(.*?)(\..*)?", RegexOptions.Compiled);
+			var regex = new Regex(@"^(.*?)(\..*)?$", RegexOptions.Compiled);
 			var m = regex.Match(name);
 			name = m.Groups[1].Value;
 			if (description.Contains(name))

@@ -15,7 +15,7 @@ namespace O2Handler.Wpf.Common
 
 			// The activator calls Query when a node is set, and keeps the returned handle so it
 			// can cancel the query.
-			activator = new NodeInfoActivator(this, Query);
+			activator = new NodeInfoActivator(this, Query, () => image.Source = null);
 		}
 
 		private readonly NodeInfoActivator activator;

@@ -35,7 +35,7 @@ namespace O2Handler.Wpf.Common
 		public NodeLineUIControl()
 		{
 			InitializeComponent();
-			this.activator = new NodeInfoActivator(this, Query);
+			this.activator = new NodeInfoActivator(this, Query, () => Content = null);
 		}
 
 		ICancelable Query(INode node)
