@@ -16,8 +16,8 @@ namespace O2Lib
         public string Create()
         {
             lock (this.sharedLock)
+            using (var p = Process.GetCurrentProcess())
             {
-                var p = Process.GetCurrentProcess();
                 var d = AppDomain.CurrentDomain.Id;
                 this.prevId = (this.prevId + 1);
 

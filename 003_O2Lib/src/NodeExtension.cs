@@ -401,9 +401,8 @@ namespace O2Lib
 
 				this.name = attribute.GetName(method.Name);
 				this.method = method;
-				// Read before the length check below, so a method with no parameters throws an
-				// index error first.
-				this.nodeType = args[0].ParameterType;
+				// Null for a method with no parameters, which the length check below rejects.
+				this.nodeType = args.Length != 0 ? args[0].ParameterType : null;
 				this.mode = attribute.Mode;
 
 				if (!NodeMethodHelper.IsValidReturnType(this.mode, method.ReturnType))

@@ -301,7 +301,8 @@ namespace O2Lib
             // HACK: ダウンロード完了まで、UIスレッドを占拠する
             lock (downloadLock)
             {
-                value = new WebClient().DownloadData(iconUri);
+                using (var client = new WebClient())
+                    value = client.DownloadData(iconUri);
                 return true;
             }
         }

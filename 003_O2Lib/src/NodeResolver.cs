@@ -219,9 +219,8 @@ namespace O2Lib
 
 		public IEnumerable<INode> GetLinkChain(INode node, LinkLevels level) // ThreadSafe
 		{
-			// Unlike ResolveLink, this uses int.MaxValue, so the chain ends only when a link
-			// target is missing.
-			return GetLinkChain(node, level, int.MaxValue);
+			// Cut at MaxLinkDepth as in ResolveLink, so links that form a cycle still end.
+			return GetLinkChain(node, level, config.MaxLinkDepth);
 		}
 
 		public IEnumerable<INode> GetLinkChain(INode node, // ThreadSafe

@@ -42,7 +42,8 @@ namespace O2Lib
                 return value != null;
             }
 
-            public Boolean IsAlive { get { return this.valueRef != null && this.valueRef.IsAlive; } }
+            // An entry whose first value is still being built has no created time yet and is kept.
+            public Boolean IsAlive { get { return this.created == default(DateTime) || (this.valueRef != null && this.valueRef.IsAlive); } }
         }
 
         private readonly Dictionary<TKey, ItemType> table = new Dictionary<TKey, ItemType>();

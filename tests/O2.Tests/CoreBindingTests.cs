@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Threading.Tasks;
+using O2Handler.CommandDatabase;
 using O2Handler.LocalFileSystem;
 using O2Handler.Namespaces;
 using O2Lib;
@@ -10,6 +12,24 @@ namespace O2.Tests
 {
 	public class CoreBindingTests
 	{
+		[Fact]
+		public void CommandsThatLinkToEachOtherStillBindAndResolve()
+		{
+			var root = TestApp.CreateRoot();
+			var db = new CmdDB(new CmdDBXml());
+			root.AddNamespace(db);
+			var a = db.Root.CreateSubNode("A", UriNs.UriToNodeId("http://example.com/a"));
+			var b = db.Root.CreateSubNode("B", a.Id);
+			a.LinkTarget = b.Id;
+
+			// The link chain is cut at its depth limit, so neither call runs forever.
+			var bind = Task.Run(() => root.Resolver.Bind(a, new INode[] { b }, false));
+			Assert.True(bind.Wait(TimeSpan.FromSeconds(10)));
+			a.LinkLevel = b.LinkLevel = LinkLevels.Pure;
+			var resolve = Task.Run(() => root.Resolver.ResolvePersistentLink(a));
+			Assert.True(resolve.Wait(TimeSpan.FromSeconds(10)));
+		}
+
 		[Fact]
 		public void BindingAnArgumentAndVariablesBuildsTheCommandLineWithoutStartingIt()
 		{

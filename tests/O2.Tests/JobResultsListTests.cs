@@ -65,5 +65,35 @@ namespace O2.Tests
 				popup.Shutdown();
 			}
 		}
+
+		/// <summary>
+		/// A selection made in the window's list reaches the preview's item with the item's own event.
+		/// </summary>
+		[Fact]
+		public void PreviewItemTellsOfASelectionMadeInTheWindowsList()
+		{
+			var app = new CmdLineUILogicTests.App();
+			app.Run(() => app.CmdDB.Root.CreateSubNode("Item0", UriNs.UriToNodeId("http://example.com/0")));
+			app.Type("item");
+			var main = app.Root.Resolver.BG.Owner;
+			var popup = WpfThread.Create();
+			try
+			{
+				int changed = 0;
+				var proxy = CmdLineUILogicTests.App.On(popup, () => new AsyncListUIProxy<FinderResult>(popup, main, app.Logic.ListUI));
+				// The proxy fills from the window's thread, then on its own.
+				app.Run(() => 0);
+				var item = CmdLineUILogicTests.App.On(popup, () => proxy.Items.Single());
+				CmdLineUILogicTests.App.On(popup, () => { item.IsSelectedChanged += (sender, e) => changed++; return 0; });
+
+				var selected = app.Run(() => app.Logic.ListUI.Items[0].IsSelected = !app.Logic.ListUI.Items[0].IsSelected);
+				Assert.Equal(selected, CmdLineUILogicTests.App.On(popup, () => item.IsSelected));
+				Assert.Equal(1, CmdLineUILogicTests.App.On(popup, () => changed));
+			}
+			finally
+			{
+				popup.Shutdown();
+			}
+		}
 	}
 }

@@ -107,6 +107,7 @@ namespace O2.Tests
 
 				// The merged folder is found again by its id, listing both layers.
 				var common = resolver.GetNodeById(listed[0].Id);
+				Assert.Equal("common", common.Name);
 				Assert.Equal(new[] { "x.txt", "y.txt" }, common.GetFolder(DateTime.MinValue).Nodes.Select(i => i.Name).ToArray());
 			}
 			finally

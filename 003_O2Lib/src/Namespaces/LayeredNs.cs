@@ -77,7 +77,7 @@ namespace O2Lib.Namespaces {
 		internal static bool IsCommonName(INode[] nodes) {
 			for (int i = 1; i < nodes.Length; i++) {
 				if (nodes[i].Name != nodes[0].Name) {
-					return true;
+					return false;
 				}
 			}
 			return true;
@@ -196,7 +196,10 @@ namespace O2Lib.Namespaces {
 		readonly INode[] nodes;
 		readonly LayeredNs owner;
 
-		internal LayeredNsNode(LayeredNs owner, INode[] nodes) : this(owner, nodes, LayeredNs.IsCommonName(nodes)) { }
+		/// <summary>
+		/// Layers of one name are named by it, as a merged sub folder is; others by their location.
+		/// </summary>
+		internal LayeredNsNode(LayeredNs owner, INode[] nodes) : this(owner, nodes, !LayeredNs.IsCommonName(nodes)) { }
 		internal LayeredNsNode(LayeredNs owner, INode[] nodes, bool isRoot) : base(owner.Id, owner.ToNodeId(nodes), isRoot ? string.Concat(owner.ToLocationNames(nodes)) : nodes[0].Name) 
 		{
 			this.isRoot = isRoot;

@@ -71,10 +71,6 @@ namespace O2Lib.ObjectModel
                     this.owner.source.QueueWorkAsync(
                         () =>
                         this.source.IsSelected = value);
-                    if (this.IsSelectedChanged != null)
-                    {
-                        this.IsSelectedChanged(this, EventArgs.Empty);
-                    }
                 }
             }
 
@@ -131,6 +127,11 @@ namespace O2Lib.ObjectModel
                 if (this.owner.ItemSelectionChanged != null)
                 {
                     this.owner.ItemSelectionChanged(this.owner, new ValueEventArgs<IListUIItem<T>>(this));
+                }
+
+                if (this.IsSelectedChanged != null)
+                {
+                    this.IsSelectedChanged(this, EventArgs.Empty);
                 }
             }
         }

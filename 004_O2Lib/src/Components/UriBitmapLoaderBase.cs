@@ -26,8 +26,8 @@ namespace O2Lib.Components
                     return null;
                 try
                 {
-                    var c = new WebClient();
-                    data = c.DownloadData(uri);
+                    using (var c = new WebClient())
+                        data = c.DownloadData(uri);
                 }
                 finally
                 {

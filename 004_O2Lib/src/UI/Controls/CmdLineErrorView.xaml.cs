@@ -59,6 +59,9 @@ namespace O2Lib.UI.Controls
             line.Message = message;
             line.Background = LineBackground;
             layoutRoot.Children.Add(line);
+            // With MaxLine set, the oldest lines go first; 0 keeps them all.
+            while (maxLine > 0 && layoutRoot.Children.Count > maxLine)
+                layoutRoot.Children.RemoveAt(0);
             // Each line is removed showErrorTime after it was added, using the value at that
             // moment; later changes to ShowErrorTime do not affect queued removals.
             main.QueueWorkAt(() => { layoutRoot.Children.Remove(line); }, showErrorTime, false);
