@@ -68,5 +68,21 @@ namespace O2.Tests
 			var bound = node.Bind(resolver, new INode[] { new InputTextNsNode("cats") });
 			Assert.Equal(new Uri("http://example.com/search?q=cats"), NodeProperties.Uri.GetValue(bound));
 		}
+
+		[Fact]
+		public void AnEntryWhosePathIsStillAnArgumentHasNoPathBasedProperties()
+		{
+			var resolver = TestApp.CreateRoot().Resolver;
+
+			var node = resolver.GetNodeById(LocalFileExecuteInfo.FromBindableStrings("{1}", "").ToNodeId());
+			Assert.Null(NodeProperties.FilePath.GetValue(node));
+			// Read as the layered namespace reads a layer's time: a value, not an exception.
+			NodeProperties.GeneralizedNodeId.TryGetValue(node, out NodeId id);
+			Assert.Null(id);
+			Assert.True(NodeProperties.LastModified.TryGetValue(node, out DateTime time));
+			Assert.Equal(DateTime.MinValue, time);
+			NodeProperties.Group.TryGetValue(node, out object group);
+			Assert.Null(group);
+		}
 	}
 }

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Text;
 using O2Handler.ContentNamespace;
 using O2Handler.LocalFileSystem;
 using O2Handler.Namespaces;
@@ -46,6 +48,38 @@ namespace O2.Tests
 			finally
 			{
 				Directory.Delete(dir, true);
+			}
+		}
+
+		[Fact]
+		public void HttpContentIsDecodedWithTheCharsetItsContentTypeNames()
+		{
+			// A free port, found by letting the system pick one.
+			var probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			var prefix = "http://localhost:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
+			probe.Stop();
+			var listener = new HttpListener();
+			listener.Prefixes.Add(prefix);
+			listener.Start();
+			try
+			{
+				listener.BeginGetContext(ar =>
+				{
+					var response = listener.EndGetContext(ar).Response;
+					var body = Encoding.GetEncoding("iso-8859-1").GetBytes("<a href=\"http://example.com/\">Caf\u00e9</a>");
+					response.ContentType = "text/html; charset=iso-8859-1";
+					response.OutputStream.Write(body, 0, body.Length);
+					response.Close();
+				}, null);
+				var resolver = TestApp.CreateRoot().Resolver;
+
+				var content = resolver.GetNodeById(ContentNs.BuildNodeId(UriNs.UriToNodeId(prefix + "page.html")));
+				Assert.Equal(new[] { "Caf\u00e9" }, content.GetFolder(DateTime.MinValue).Nodes.Select(i => i.Name).ToArray());
+			}
+			finally
+			{
+				listener.Close();
 			}
 		}
 	}

@@ -96,11 +96,24 @@ namespace O2Handler.CommandDatabase
 		internal void table_Add(CmdBase item)
 		{
 			// Dictionary.Add throws if the number is already registered.
-			this.table.Add(item.NO, item);
+			lock (this.table)
+			{
+				this.table.Add(item.NO, item);
+			}
 		}
 		internal void table_Remove(CmdBase item)
 		{
-			this.table.Remove(item.NO);
+			lock (this.table)
+			{
+				this.table.Remove(item.NO);
+			}
+			// A folder takes its items with it.
+			var folder = item as CmdFolder;
+			if (folder != null)
+			{
+				foreach (var sub in folder.Items)
+					table_Remove(sub);
+			}
 		}
 		#endregion
 		internal long GetNewNO()

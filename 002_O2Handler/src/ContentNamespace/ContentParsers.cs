@@ -217,17 +217,17 @@ namespace O2Handler.ContentNamespace
 		}
 
 		/// <summary>
-		/// Returns null when the header is empty, names an unknown encoding, or the response is not
-		/// HTTP.
+		/// Returns null when the content type names no charset or an unknown one, or the response is
+		/// not HTTP.
 		/// </summary>
 		private static Encoding GetEncoding(WebResponse response)
 		{
 			try
 			{
 				var httpResponse = response as HttpWebResponse;
-				if (httpResponse != null && httpResponse.ContentEncoding != string.Empty)
+				if (httpResponse != null && httpResponse.ContentType != string.Empty)
 				{
-					return Encoding.GetEncoding(httpResponse.ContentEncoding);
+					return Encoding.GetEncoding(new System.Net.Mime.ContentType(httpResponse.ContentType).CharSet);
 				}
 			}
 			catch { }

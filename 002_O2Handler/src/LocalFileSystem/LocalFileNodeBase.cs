@@ -146,7 +146,9 @@ namespace O2Handler.LocalFileSystem
 		{
 			get
 			{
-				// Lower-casing gives one id for paths that differ only in case.
+				// Lower-casing gives one id for paths that differ only in case; no path, no id.
+				if (localPath == null)
+					return null;
 				return LocalFileRoot.FromFilePath(localPath.Value.ToLower());
 			}
 		}
@@ -197,6 +199,8 @@ namespace O2Handler.LocalFileSystem
 		{
 			get
 			{
+				if (localPath == null)
+					return DateTime.MinValue;
 				return FrozenLib.BasicUtility.Max(FilePath.CreationTimeUtc, FilePath.LastWriteTimeUtc);
 			}
 		}
@@ -207,6 +211,8 @@ namespace O2Handler.LocalFileSystem
 			get
 			{
 				var lp = FilePath;
+				if (lp == null)
+					return null;
 				if (lp.IsDirectory)
 					return "folder";
 				else
