@@ -103,8 +103,9 @@ namespace O2Handler.Components
                             importedSetList.Add(importedSet);
                         }
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                        Logger.Warning(ex);
                     }
                 }
 

@@ -79,7 +79,8 @@ namespace O2Handler.ContentNamespace.Parsers
 							break;
 						case "a":
 							// A second a before the closing tag replaces the open one, which is
-							// dropped without being committed.
+							// dropped without being committed, and its text with it.
+							builder.Remove(0, builder.Length);
 							content = this.FromTag(beginTag, links.Count);
 							break;
 					}
