@@ -124,6 +124,20 @@ namespace O2.Tests
 			Assert.Equal(0, app.Pings);
 		}
 
+		[Fact]
+		public void WithoutATimeoutSetTheSelectionIsWaitedFor()
+		{
+			var app = new App();
+			var ping = app.Run(() => app.CmdDB.Root.CreateSubNode("Ping", App.PingId));
+			var nodes = app.Run(() =>
+			{
+				var logic = new CmdLineUILogic(app.Root.Resolver, app.Keys) { UITabs = app.Logic.UITabs };
+				logic.SetKeyword("pin", new Caret(3));
+				return logic.GetActivePartSelectedNodes();
+			});
+			Assert.Equal(new[] { ping.Id }, nodes.Select(i => i.Id).ToArray());
+		}
+
 		#endregion
 
 		#region Navigate
@@ -245,6 +259,36 @@ namespace O2.Tests
 			{
 				Directory.Delete(dir, true);
 			}
+		}
+
+		[Fact]
+		public void FindSuspendedBeforeItStartsRunsWhenTheUpdateEnds()
+		{
+			var app = new App();
+			var ping = app.Run(() => app.CmdDB.Root.CreateSubNode("Ping", App.PingId));
+			var update = app.Run(() =>
+			{
+				app.Logic.SetKeyword("pin", new Caret(3));
+				return app.Logic.CmdLinePart.BeginUpdate(false);
+			});
+			app.Run(() => update.EndUpdate(false));
+			app.WaitForResults();
+			Assert.Equal(new[] { ping.Id }, app.Results());
+		}
+
+		[Fact]
+		public void TabsLeftByTheLogicNoLongerReachIt()
+		{
+			var app = new App();
+			var tabs = app.Run(() => app.Logic.UITabs);
+			int changes = 0;
+			app.Run(() =>
+			{
+				app.Logic.UITabs = null;
+				app.Logic.KeywordChanged += (sender, e) => changes++;
+				tabs.ActiveTab.SetKeyword("pin", new Caret(3));
+			});
+			Assert.Equal(0, changes);
 		}
 
 		static NodeId Touch(string dir, string name, int year)

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using FrozenLib.Model;
 using FrozenLib.Model.UIModel;
@@ -94,6 +95,35 @@ namespace O2.Tests
 			{
 				popup.Shutdown();
 			}
+		}
+
+		/// <summary>
+		/// Limited: the find holds back the results past the count the list asks for, which
+		/// grows with the focus and the prefetch count.
+		/// </summary>
+		[Fact]
+		public void LimitedFollowsTheCountTheListAsksFor()
+		{
+			var app = new CmdLineUILogicTests.App();
+			app.Run(() =>
+			{
+				for (int i = 0; i < 30; i++) app.CmdDB.Root.CreateSubNode("Item" + i, UriNs.UriToNodeId("http://example.com/" + i));
+			});
+			app.Run(() => app.Logic.SetKeyword("item", new Caret(4)));
+			var limit = DateTime.UtcNow.AddSeconds(20);
+			while (!app.Run(() => app.Logic.Limited)) Assert.True(DateTime.UtcNow < limit);
+			// Focus on the tenth result with the prefetch count five asks for fifteen: the list
+			// is not limited while the five come, and is again once they are in.
+			var seen = app.Run(() =>
+			{
+				var values = new List<bool>();
+				app.Logic.LimitedChanged += (sender, e) => values.Add(app.Logic.Limited);
+				app.Logic.ListUI.FocusAt(ListUIFocusAtFlag.Touch, 9);
+				return values;
+			});
+			while (!app.Run(() => app.Logic.Limited)) Assert.True(DateTime.UtcNow < limit);
+			Assert.Equal(new[] { false, true }, app.Run(() => seen.ToArray()));
+			Assert.Equal(15, app.Results().Length);
 		}
 	}
 }

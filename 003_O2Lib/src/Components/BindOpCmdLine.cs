@@ -41,10 +41,10 @@ namespace O2Lib.Components {
 			int begin = 0;
 			int count = Parts.Count;
 			for (int i = 0; i < count; i++) {
-				// Each run of parts ending in < or at the last part is given back in reverse, so
-				// the part after > comes first. Example: with operators a > b < c and d after
-				// that, the order is 1, 0, 3, 2.
-				if (i == count - 1 || GetOp(i) == '<') {
+				// Each run of parts ending in > or at the last part is given back in reverse, so
+				// the part after < comes first. Example: with operators a > b < c and d after
+				// that, the order is 0, 2, 1, 3.
+				if (i == count - 1 || GetOp(i) == '>') {
 					for (int j = i; j >=  begin; j--) {
 						yield return j;
 					}

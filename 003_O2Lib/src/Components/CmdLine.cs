@@ -221,8 +221,8 @@ namespace O2Lib.Components
 		private void UpdateLimited()
 		{
 			// Limited means results are still being fetched, the selection is settled, and the
-			// configured batch is already full, so fetching is held back by the query count.
-			this.Limited = this.Running && this.listUI.SelectedItemsCompleted && !( this.client.Results.Count < this.config.QueryCount );
+			// client's query count is already reached, so fetching is held back by it.
+			this.Limited = this.Running && this.listUI.SelectedItemsCompleted && !( this.client.Results.Count < this.client.QueryCount );
 		}
 
 		[NotifyProperty]

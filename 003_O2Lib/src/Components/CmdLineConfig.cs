@@ -26,7 +26,7 @@ namespace O2Lib.Components
 			set
 			{
 				// Negative values are rejected; zero is allowed.
-				if( value < 0 ) throw new ArgumentNullException( "value" );
+				if( value < 0 ) throw new ArgumentOutOfRangeException( "value" );
 				this.moveRecordCount = value;
 			}
 		}
@@ -39,7 +39,7 @@ namespace O2Lib.Components
 			}
 			set
 			{
-				if( value < 0 ) throw new ArgumentNullException( "value" );
+				if( value < 0 ) throw new ArgumentOutOfRangeException( "value" );
 				this.queryCount = value;
 			}
 		}
@@ -52,7 +52,7 @@ namespace O2Lib.Components
 			}
 			set
 			{
-				if( value < 0 ) throw new ArgumentNullException( "value" );
+				if( value < 0 ) throw new ArgumentOutOfRangeException( "value" );
 				this.prefetchCount = value;
 			}
 		}

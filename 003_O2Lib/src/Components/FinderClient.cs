@@ -293,11 +293,11 @@ namespace O2Lib.Components
 
         private void BeginFind()
         {
-            // If EndFind ran after the queue, running is false, findQueued stays true and no new
-            // work is queued until BeginFind runs.
+            // The queued call is spent even when it starts nothing (EndFind ran after the queue,
+            // or a find is already running), so the next ReFind queues a new one.
+            findQueued = false;
             if (!running || task != null) return;
                         
-            findQueued = false;
             task = new WorkFlow(bg.Owner, Work());
             task.IsActivated = true;
         }

@@ -247,9 +247,12 @@ namespace O2Lib.Components
 			startPart.Keyword = prefix + suffix;
 
 			// If the active part is merged into the start part, the active index moves there
-			// before the parts are removed, so ActivePart never points past the shortened list.
+			// before the parts are removed, so ActivePart never points past the shortened list;
+			// an active part after the removed span keeps its place by moving left with it.
 			if (begin.First < activePartIndex && activePartIndex <= end.First) {
 				ActivePartIndex = begin.First;
+			} else if (end.First < activePartIndex) {
+				this.activePartIndex = this.activePartIndex - (end.First - begin.First);
 			}
 
 			//範囲削除

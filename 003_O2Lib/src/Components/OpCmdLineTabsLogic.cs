@@ -54,6 +54,7 @@ namespace O2Lib.Components
           return;
         if (uiTabs!=null)
           uiTabs.ActiveTabChanged-=uiTabs_ActiveTabChanged;
+        DetachOpCmdLine(OpCmdLine);
         uiTabs=value;
         if (uiTabs!=null)
           uiTabs.ActiveTabChanged+=uiTabs_ActiveTabChanged;
@@ -410,8 +411,7 @@ namespace O2Lib.Components
     public INode[] GetActivePartSelectedNodes()
     {
       if (CmdLinePart==null) throw new InvalidOperationException();
-      // Uses the current timeout; with the default zero the time limit is already spent when the
-      // search starts.
+      // Uses the current timeout; by default (null) the wait has no time limit.
       return GetSelectedNodesOf(OpCmdLine.ActivePartIndex, new TimeLimit(timeout));
     }
 
@@ -440,7 +440,7 @@ namespace O2Lib.Components
     /// <summary>
     /// Null is passed on to TimeLimit unchanged; what it means is up to TimeLimit.
     /// </summary>
-    private TimeSpan? timeout = TimeSpan.Zero;
+    private TimeSpan? timeout;
 
     public ICmdRecorder CmdRecorder
     {

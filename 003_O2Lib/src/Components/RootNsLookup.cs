@@ -113,10 +113,12 @@ namespace O2Lib.Components
 			protected override IEnumerable<INode> GetSubNodesOverride()
 			{
 				// Sorted ordinally by key so the listing order does not depend on insertion order;
-				// this read takes no lock on the table.
-				return this.owner.table
-					.OrderBy(i => i.Key)
-					.Select(i => i.Value.GetLink());
+				// the table is read whole under its lock, as AddNamespace writes it under the lock.
+				lock (this.owner.table)
+					return this.owner.table
+						.OrderBy(i => i.Key)
+						.Select(i => i.Value.GetLink())
+						.ToArray();
 			}
 
 			private readonly RootNsLookup owner;
