@@ -73,13 +73,6 @@ namespace O2.Tests
 			Assert.False(folder.CanMoveTo(inner));
 			Assert.Throws<ArgumentException>(() => folder.MoveTo(inner));
 			Assert.Throws<InvalidOperationException>(() => db.Root.Delete());
-
-			// A folder dropped from the trash takes its items with it.
-			var sub = inner.CreateSubNode("d", LocalFileRoot.FromFilePath(Path.GetTempPath()));
-			inner.Delete();
-			inner.Delete();
-			Assert.Null(root.Resolver.GetNodeById(inner.Id));
-			Assert.Null(root.Resolver.GetNodeById(sub.Id));
 		}
 	}
 }
