@@ -18,7 +18,7 @@ namespace O2Handler
 		public Logger(LocalPath logFilePath)
 		{
 			if (logFilePath == null) { throw new ArgumentNullException("logFilePath"); }
-			this.logFilePath = (string)logFilePath;
+			this.logFilePath = logFilePath;
 
 			try
 			{

@@ -72,7 +72,7 @@ namespace O2Handler
 			LocalPath filePath;
 			if (NodeProperties.FilePath.TryGetValue(node, out filePath))
 			{
-				value = (string)filePath;
+				value = filePath;
 				return true;
 			}
 

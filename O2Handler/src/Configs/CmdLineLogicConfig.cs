@@ -44,7 +44,7 @@ namespace O2Handler.Configs
 			}
 		}
 
-		TimeSpanXml selectedCompletedTimeout = (TimeSpanXml)TimeSpan.FromSeconds(3);
+		TimeSpanXml selectedCompletedTimeout = TimeSpan.FromSeconds(3);
 		public TimeSpanXml SelectedCompletedTimeout
 		{
 			get

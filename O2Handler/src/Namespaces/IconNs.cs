@@ -142,7 +142,7 @@ namespace O2Handler.Namespaces
             {
                 case Name_Folder:
                     // The folder icon comes from the application directory itself.
-                    return new FileIconNode(name, (string)IconBasePath, FileIconNode.NodeType.Folder);
+                    return new FileIconNode(name, IconBasePath, FileIconNode.NodeType.Folder);
             }
 
             // The order of the checks matters only if one prefix starts another; the current
@@ -157,7 +157,7 @@ namespace O2Handler.Namespaces
                 // The extension icon is read from a file named "file.<ext>" in the application
                 // directory, for example "file.txt"; the file need not exist for the shell to give
                 // the icon for its type.
-                return new FileIconNode(name, (string)IconBasePath["file." + argument], FileIconNode.NodeType.File);
+                return new FileIconNode(name, IconBasePath["file." + argument], FileIconNode.NodeType.File);
             }
 
             if (TryGetNameArgument(name, NamePrefix_LocalPath, out argument))
