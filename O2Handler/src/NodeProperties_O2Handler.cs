@@ -179,8 +179,8 @@ namespace O2Handler
 				if (text != null)
 				{
 					//! NodeLineUI はノードごとに生成する (インスタンスを共有すると UI 配置の破綻を引き起こしてしまうため)。
-					Func<INodeLineUI> foreFunc = () => new NodeLineUI(text);
-					value = new NodeLineUILoader(foreFunc);
+					Func<INodeLineUI> create = () => new NodeLineUI(text);
+					value = new NodeLineUILoader(create);
 				}
 
 				return true;
@@ -197,8 +197,8 @@ namespace O2Handler
 			// when the factory runs.
 			if (Thumbnail.Resolve(resolver, node) != null)
 			{
-				Func<NodePreviewUISize, INodePreviewUI> foreFunc = bounds => new Wpf.PreviewUIs.ImagePreviewUI(node, bounds);
-				value = new NodePreviewUILoader(foreFunc);
+				Func<NodePreviewUISize, INodePreviewUI> create = bounds => new Wpf.PreviewUIs.ImagePreviewUI(node, bounds);
+				value = new NodePreviewUILoader(create);
 				return true;
 			}
 

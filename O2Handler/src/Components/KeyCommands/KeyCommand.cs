@@ -46,8 +46,8 @@ namespace O2Handler.Components.KeyCommands {
 			return string.Format("{0}{1}", key, isGlobal ? " [Global]" : "");
 		}
 		public int CompareTo(KeyTrigger other) {
-			int rssult = isGlobal.CompareTo(other.isGlobal);
-			if (rssult != 0) return rssult;
+			int result = isGlobal.CompareTo(other.isGlobal);
+			if (result != 0) return result;
 			return key.CompareTo(other.key);
 		}
 	}
