@@ -44,20 +44,20 @@ namespace O2Handler.Wpf.PreviewUIs
 		/// </summary>
 		public Brush CreateBackgroundBrush()
 		{
-			var bgb = new LinearGradientBrush();
+			var brush = new LinearGradientBrush();
 			// Each offset is divided by the total width, so the stops fall in 0..1. With the
 			// defaults and an active width of 200, the total is 200+600+500 = 1300, and the stops
 			// sit at 0, 250/1300, 1050/1300 and 1.
-			double rarput = ActiveSize.Width + ShowWidth * 2 + FadeWidth * 2, offput = 0;
+			double totalWidth = ActiveSize.Width + ShowWidth * 2 + FadeWidth * 2, offset = 0;
 
-			bgb.GradientStops.Add(new GradientStop(Colors.Transparent, offput / rarput));
-			offput += FadeWidth;
-			bgb.GradientStops.Add(new GradientStop(this.BackgroundColor, offput / rarput));
-			offput += ActiveSize.Width + ShowWidth * 2;
-			bgb.GradientStops.Add(new GradientStop(this.BackgroundColor, offput / rarput));
-			offput += FadeWidth;
-			bgb.GradientStops.Add(new GradientStop(Colors.Transparent, offput / rarput));
-			return bgb;
+			brush.GradientStops.Add(new GradientStop(Colors.Transparent, offset / totalWidth));
+			offset += FadeWidth;
+			brush.GradientStops.Add(new GradientStop(this.BackgroundColor, offset / totalWidth));
+			offset += ActiveSize.Width + ShowWidth * 2;
+			brush.GradientStops.Add(new GradientStop(this.BackgroundColor, offset / totalWidth));
+			offset += FadeWidth;
+			brush.GradientStops.Add(new GradientStop(Colors.Transparent, offset / totalWidth));
+			return brush;
 		}
 	}
 }
