@@ -615,15 +615,15 @@ namespace O2Handler.Wpf
             /// </summary>
             public override string ToString()
             {
-                var b = new System.Text.StringBuilder();
+                var builder = new System.Text.StringBuilder();
 
                 for(int i = 0; i < triggers.Length; i++)
                 {
-                    if (i != 0) b.Append(",");
-                    b.Append(triggers[i]);
+                    if (i != 0) builder.Append(",");
+                    builder.Append(triggers[i]);
                 }
 
-                return b.ToString();
+                return builder.ToString();
             }
 
             #region IComparable

@@ -14,7 +14,7 @@ namespace O2Handler.Wpf
 		{
 			this.popupThread = FrozenLib.Threading.WpfThread.Create();
 
-			var e = new System.Threading.AutoResetEvent(false);
+			var popupCreated = new System.Threading.AutoResetEvent(false);
 
 			// The window must be created on the popup thread because a WPF window belongs to the
 			// thread that creates it.
@@ -33,12 +33,12 @@ namespace O2Handler.Wpf
 
 				// 終了するとき閉じてもらう
 				this.popupThread.Disposed += this.popupThread_Disposed;
-				e.Set();
+				popupCreated.Set();
 			});
 
 			// Waits for the popup thread's signal; event hookups below depend on the popup being
 			// ready.
-			e.WaitOne();
+			popupCreated.WaitOne();
 
 			this.owner.Closed += this.owner_Closed;
 

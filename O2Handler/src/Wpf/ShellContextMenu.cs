@@ -19,9 +19,9 @@ namespace O2Handler.Wpf
 			if (nodes.Length == 0)
 				return;
 			var resolver = UIThreadResources.GetCurrent().Resolver;
-			var ps = nodes.Select(i => NodeProperties_O2Handler.ItemIdList.Resolve(resolver, i)).ToArray();
+			var idLists = nodes.Select(i => NodeProperties_O2Handler.ItemIdList.Resolve(resolver, i)).ToArray();
 			// If any item has no shell ID list, no menu is shown at all, not even for the rest.
-			if (ps.Contains(null))
+			if (idLists.Contains(null))
 				return;
 			// With no point given, the current mouse position is converted to screen coordinates.
 			var lt = leftTop ?? window.PointToScreen(Mouse.GetPosition(window));
@@ -29,7 +29,7 @@ namespace O2Handler.Wpf
 			{
 				// The items come from the desktop object, so the menu is opened before the desktop
 				// is disposed.
-				var items = ps.Select(i => desktop[i]).ToArray();
+				var items = idLists.Select(i => desktop[i]).ToArray();
 				ShellNode.PopupContextMenu(window, new Int32Point(lt), items);
 			}
 		}

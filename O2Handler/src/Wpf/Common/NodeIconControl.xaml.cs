@@ -24,9 +24,9 @@ namespace O2Handler.Wpf.Common
 		{
 			// Uses the calling UI thread's resources, so the control must live on a thread where
 			// UIThreadResources was allocated.
-			var p = Components.UIThreadResources.GetCurrent().SmallIconProvider;
+			var provider = Components.UIThreadResources.GetCurrent().SmallIconProvider;
 			// Reads the Node property, not the node argument.
-			return p.Query(Node,
+			return provider.Query(Node,
 				i => image.Source = i,
 				O2Lib.Components.QueryCacheOptions.UseCache);
 		}

@@ -140,8 +140,8 @@ namespace O2Handler.Wpf.PreviewUIs.UIBoxes
 			DependencyObject d,
 			DependencyPropertyChangedEventArgs e)
 		{
-			var I = (NodePreviewUIBox)d;
-			I.OnFocusedLevelChanged();
+			var box = (NodePreviewUIBox)d;
+			box.OnFocusedLevelChanged();
 		}
 		
 		// IUIBox
