@@ -156,9 +156,9 @@ namespace O2Handler.Wpf.Common
 				return;
 			// Moves the entry above down by one rather than the selected entry up. With fixedCount
 			// 1 and selection 3, entry 2 is removed and reinserted at 3.
-			var focusedEntry = items[focusedIndex - 1];
+			var entryAbove = items[focusedIndex - 1];
 			items.RemoveAt(focusedIndex - 1);
-			items.Insert(focusedIndex, focusedEntry);
+			items.Insert(focusedIndex, entryAbove);
 			RaiseItemsChangedEvent();
 		}
 
@@ -171,9 +171,9 @@ namespace O2Handler.Wpf.Common
 				return;
 			// Swaps by moving the entry below up into the selected slot. Selection 2 means entry 3
 			// is removed and inserted at 2.
-			var focusedEntry = items[focusedIndex + 1];
+			var entryBelow = items[focusedIndex + 1];
 			items.RemoveAt(focusedIndex + 1);
-			items.Insert(focusedIndex, focusedEntry);
+			items.Insert(focusedIndex, entryBelow);
 			RaiseItemsChangedEvent();
 		}
 

@@ -69,10 +69,10 @@ namespace O2Handler.Wpf.PreviewUIs
 
         private void this_Loaded(object sender, RoutedEventArgs e)
         {
-            var thread = UIThreadResources.GetCurrent();
+            var resources = UIThreadResources.GetCurrent();
             // The thumbnail is requested at the active size of bounds. The returned handle lets
             // Unloaded cancel a load that is still pending.
-            cancel = thread.ThumbnailLoader.Query(thread.Main, node, bounds.Active, SetImage);
+            cancel = resources.ThumbnailLoader.Query(resources.Main, node, bounds.Active, SetImage);
         }
 
         private void this_Unloaded(object sender, RoutedEventArgs e)
