@@ -453,13 +453,13 @@ namespace O2Handler.Wpf
                 CmdListTreeViewItem item = new CmdListTreeViewItem(value, ToText(value));
                 O2ControlUtility.AttachDragTargetDisplay(item);
                 item.AllowDrop = true;
-                item.DragEnter += i_DragEnter;
-                item.DragOver += i_DragOver;
-                item.Drop += i_Drop;
+                item.DragEnter += item_DragEnter;
+                item.DragOver += item_DragOver;
+                item.Drop += item_Drop;
                 return item;
             }
 
-            private void i_DragEnter(object sender, DragEventArgs e)
+            private void item_DragEnter(object sender, DragEventArgs e)
             {
                 // Each tree item keeps its own dropEffect on the helper, separate from the list's
                 // field, and tree items have no self-drag guard.
@@ -469,14 +469,14 @@ namespace O2Handler.Wpf
                 e.Handled = true;
             }
 
-            private void i_DragOver(object sender, DragEventArgs e)
+            private void item_DragOver(object sender, DragEventArgs e)
             {
                 e.Effects = dropEffect & e.AllowedEffects;
 
                 e.Handled = true;
             }
 
-            private void i_Drop(object sender, DragEventArgs e)
+            private void item_Drop(object sender, DragEventArgs e)
             {
                 e.Handled = true;
 
@@ -551,17 +551,17 @@ namespace O2Handler.Wpf
                 {
                     // Adds and removes are locked because Loaded may fire while the binding
                     // subscribes.
-                    lock (this) dh += value;
+                    lock (this) linkTargetAsyncChanged += value;
                 }
                 remove
                 {
-                    lock (this) dh -= value;
+                    lock (this) linkTargetAsyncChanged -= value;
                 }
             }
 
             private void linkTarget_Loaded(object sender, EventArgs e)
             {
-                if (dh != null) dh(this, EventArgs.Empty);
+                if (linkTargetAsyncChanged != null) linkTargetAsyncChanged(this, EventArgs.Empty);
             }
 
             public string FolderLevelDisplay
@@ -599,7 +599,7 @@ namespace O2Handler.Wpf
             private readonly CmdListWindow owner;
             private readonly CmdBase item;
             private readonly AsyncNodePropertyTextLoader linkTarget;
-            private EventHandler dh;
+            private EventHandler linkTargetAsyncChanged;
         }
 
         private class KeyTriggers : IComparable<KeyTriggers>, IComparable

@@ -33,10 +33,10 @@ namespace O2Handler.Wpf.PreviewUIs
 		{
 			get
 			{
-				return uiProiver;
+				return uiProvider;
 			}
 		}
-		NodePreviewUIProvider uiProiver;
+		NodePreviewUIProvider uiProvider;
 
 		NodePreviewControlConfig config = new NodePreviewControlConfig();
 
@@ -79,7 +79,7 @@ namespace O2Handler.Wpf.PreviewUIs
 			InitializeComponent();
 
 			UIThreadResources resource = UIThreadResources.GetCurrent();
-			uiProiver = new NodePreviewUIProvider(
+			uiProvider = new NodePreviewUIProvider(
 				resource.BG,
 				resource.Resolver,
 				config.UIArgs
