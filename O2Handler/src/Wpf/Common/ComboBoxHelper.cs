@@ -65,8 +65,7 @@ namespace O2Handler.Wpf.Common
 		/// </summary> */
 		public static void Apply(ComboBox control)
 		{
-			var h = Instance;
-			h.ApplyImpl(control);
+			Instance.ApplyImpl(control);
 		}
 
 		/** <summary>
@@ -74,8 +73,7 @@ namespace O2Handler.Wpf.Common
 		/// </summary> */
 		public static string ToString(TValue value)
 		{
-			var h = Instance;
-			return h.ToStringImpl(value);
+			return Instance.ToStringImpl(value);
 		}
 
 		/** <remarks>
