@@ -210,7 +210,7 @@ namespace O2Handler.Wpf
                 {
                     // The launcher is looked up in the application directory; a missing file
                     // surfaces as an error message through the catch below.
-                    process.StartInfo.FileName = (string)LocalPath.ApplicationDirectory["O2StartupManager.exe"];
+                    process.StartInfo.FileName = LocalPath.ApplicationDirectory["O2StartupManager.exe"];
                     process.Start();
                 }
             }

@@ -71,7 +71,6 @@ namespace O2Handler.Wpf.PreviewUIs.UIBoxes
 				return;
 			}
 			var duration = this.owner.Config.LayoutDelay;
-			duration = TimeSpan.FromTicks(duration.Ticks);
 			var animation = new DoubleAnimation()
 			{
 				From = from,

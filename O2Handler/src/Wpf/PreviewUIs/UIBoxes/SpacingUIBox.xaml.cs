@@ -64,7 +64,7 @@ namespace O2Handler.Wpf.PreviewUIs.UIBoxes
 			UpdateSizeAnimation();
 		}
 
-		public double UIWidth => (double)this.Width;
+		public double UIWidth => this.Width;
 
 		public event EventHandler UIWidthChanged;
 
