@@ -17,8 +17,8 @@ namespace O2Lib.Components
 			this.client.RunningChanged += this.client_RunningChanged;
 			this.client.UpdatingChanged += this.client_UpdatingChanged;
 			this.client.QueryCount = 0;
-			( ( INotifyList )this.client.Results ).ItemsInserted += this.Results_ItemsInserted;
-			( ( INotifyList )this.client.Results ).ItemsRemoved += this.Results_ItemsRemoved;
+			this.client.Results.ItemsInserted += this.Results_ItemsInserted;
+			this.client.Results.ItemsRemoved += this.Results_ItemsRemoved;
 			this.listUI.Values = this.client.Results;
 			this.listUI.ItemsCompleted = !this.client.Running;
 			this.listUI.SelectedItemsCompletedChanged += this.listUI_SelectedItemsCompletedChanged;

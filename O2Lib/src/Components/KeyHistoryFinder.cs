@@ -47,7 +47,7 @@ namespace O2Lib.Components
                 // one MissingHistoryNode.
                 if (nodes[i] == null || !NodeProperties.IsExists.GetValue(nodes[i]))
                 {
-                    return new FinderResult(null, (INode)new MissingHistoryNode(history, keyword, xml));
+                    return new FinderResult(null, new MissingHistoryNode(history, keyword, xml));
                 }
             }
             return FinderResult.Create(nodes);

@@ -214,7 +214,7 @@ namespace O2Lib.Namespaces {
 			get {
 				FolderLevels ret = FolderLevels.Current;
 				foreach(var node in nodes) {
-					if ((int)node.FolderLevel > (int)ret) {
+					if (node.FolderLevel > ret) {
 						ret = node.FolderLevel;
 					}
 				}
