@@ -397,21 +397,21 @@ namespace O2Lib.Components
         private class FinderClientUpdate : IFinderClientUpdate
         {
             private FinderClient client;
-            private bool susupend;
+            private bool suspend;
 
             /// <summary>
             /// The first suspending update stops the running find; others nest by incrementing
             /// suspend.
             /// </summary>
-            public FinderClientUpdate(FinderClient client, bool susupend)
+            public FinderClientUpdate(FinderClient client, bool suspend)
             {
                 this.client = client;
-                this.susupend = susupend;
+                this.suspend = suspend;
 
                 client.updates.Add(this);
                 if (client.updates.Count == 1) client.RaiseUpdatingChangedEvent();
 
-                if (susupend)
+                if (suspend)
                 {
                     client.suspend++;
                     if (client.suspend == 1) client.EndFind();
@@ -447,7 +447,7 @@ namespace O2Lib.Components
                     return;
                 }
 
-                if (susupend)
+                if (suspend)
                 {
                     client.suspend--;
                     // The last suspending update to end restarts the find, keeping the existing

@@ -46,7 +46,7 @@ namespace O2Lib.Components {
     where TInterface : IFromIdModule
     where TInfo : FromIdModuleInfo<TInfo>, new() {
     static T instance = default(T);
-    static object isntanceLock = new object();
+    static object instanceLock = new object();
 
     public FromIDModules(
       Type attributeType,
@@ -59,7 +59,7 @@ namespace O2Lib.Components {
       if (instance != null) {
         return instance;
       }
-      lock (isntanceLock) {
+      lock (instanceLock) {
         if (instance == null) {
           instance = new T();
         }
