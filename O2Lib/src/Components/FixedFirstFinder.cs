@@ -25,17 +25,17 @@ namespace O2Lib.Components
             INode target, DateTime time, string keyword)
         {
             List<FinderResult> items = new List<FinderResult>();
-            foreach (var l in this.finder.Find(target, time, keyword))
+            foreach (var batch in this.finder.Find(target, time, keyword))
             {
                 // Once the fixed node has been moved, later batches pass through unchanged.
                 if (items == null)
                 {
-                    yield return l;
+                    yield return batch;
                     continue;
                 }
 
                 bool found = false;
-                foreach (var result in l)
+                foreach (var result in batch)
                 {
                     if (found)
                     {

@@ -201,20 +201,20 @@ namespace O2Lib.Components
 					+ splited[0].First
 					+ partKeyword.Substring(pos.Second);
 			} else {
-				var partsSetInsert = this.parts[pos.First];
-				var partKeywordInsert = partsSetInsert.Keyword;
+				var partInsert = this.parts[pos.First];
+				var partKeywordInsert = partInsert.Keyword;
 				// The text after the insertion point moves onto the last new part, so the split
 				// part keeps only its prefix and the first token.
 				splited[splited.Length - 1].First =
 					splited[splited.Length - 1].First + partKeywordInsert.Substring(pos.Second);
-				partsSetInsert.Keyword =
+				partInsert.Keyword =
 					partKeywordInsert.Substring(0, pos.Second) + splited[0].First;
 
 				var toInsert = new PartSet[splited.Length - 1];
 				for (var i = 0; i < toInsert.Length; i++) {
-					toInsert[i] = CreatePartSet(partsSetInsert, splited[i + 1].Second);
-					partsSetInsert = toInsert[i].CmdLinePart;
-					partsSetInsert.Keyword = splited[i + 1].First;
+					toInsert[i] = CreatePartSet(partInsert, splited[i + 1].Second);
+					partInsert = toInsert[i].CmdLinePart;
+					partInsert.Keyword = splited[i + 1].First;
 				}
 
 				// New parts go in just after the split part, so an active index past it moves
@@ -303,12 +303,12 @@ namespace O2Lib.Components
 			int commonBeginIndex = 0;
 			int commonEndIndex = 0;
 
-			int tempLength = Math.Min(this.keyword.Length, keywordNew.Length);
+			int shorterLength = Math.Min(this.keyword.Length, keywordNew.Length);
 
 			//共通文字列の長さ
 			int oldSelectBeginPos = ToPosition(this.caretBegin);
 			int oldSelectEndPos = ToPosition(this.caretEnd);
-			int lengthMin = Math.Min(tempLength, oldSelectBeginPos);
+			int lengthMin = Math.Min(shorterLength, oldSelectBeginPos);
 			#region 選択範囲の開始を境に左側で発見していない新旧のキーワードの共通部分を最大限
 			for (; commonBeginIndex < lengthMin; commonBeginIndex++) {
 				if (this.keyword[commonBeginIndex] != keywordNew[commonBeginIndex]) {
@@ -318,7 +318,7 @@ namespace O2Lib.Components
 
 			#endregion
 
-			lengthMin = Math.Min(tempLength - commonBeginIndex,
+			lengthMin = Math.Min(shorterLength - commonBeginIndex,
 				this.keyword.Length - oldSelectEndPos);
 			#region 選択範囲の終りを境に右側で発見していない新旧のキーワードの共通部分を最大限
 			for (; commonEndIndex < lengthMin; commonEndIndex++) {
@@ -329,7 +329,7 @@ namespace O2Lib.Components
 
 			#endregion
 
-			lengthMin = tempLength - commonEndIndex;
+			lengthMin = shorterLength - commonEndIndex;
 			#region 左側
 			for (; commonBeginIndex < lengthMin; commonBeginIndex++) {
 				if (this.keyword[commonBeginIndex] != keywordNew[commonBeginIndex]) {
@@ -337,7 +337,7 @@ namespace O2Lib.Components
 				}
 			}
 			#endregion
-			lengthMin = tempLength - commonBeginIndex;
+			lengthMin = shorterLength - commonBeginIndex;
 			#region 右側
 			for (; commonEndIndex < lengthMin; commonEndIndex++) {
 				if (this.keyword[this.keyword.Length - commonEndIndex - 1] != keywordNew[keywordNew.Length - commonEndIndex - 1]) {

@@ -35,11 +35,11 @@ namespace O2Lib.Namespaces {
     protected override INode GetNodeByIdImpl(NodeId id, DateTime time) {
       // Resolves the wrapped node and wraps it again, so any bind id maps back to an input-bind
       // node.
-      var t = resolver.GetNodeById(FromBindNodeId(id), time);
-      if (t == null) {
+      var node = resolver.GetNodeById(FromBindNodeId(id), time);
+      if (node == null) {
         return null;
       }
-      return new InputBindNsNode(resolver, t);
+      return new InputBindNsNode(resolver, node);
     }
 
     public override INode Bind(NodeResolver resolver, INode[] nodes) {

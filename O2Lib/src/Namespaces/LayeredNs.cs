@@ -282,11 +282,11 @@ namespace O2Lib.Namespaces {
 		public override bool GetProperty(string name, out object value) {
 			if (name == NodeProperties.LastModified.Name) {
 				DateTime max = DateTime.MinValue;
-				DateTime temp;
+				DateTime lastModified;
 				bool returnMax = false;
 				foreach (var node in nodes) {
-					if (NodeProperties.LastModified.TryGetValue(node, out temp)) {
-						max = BasicUtility.Max(temp, max);
+					if (NodeProperties.LastModified.TryGetValue(node, out lastModified)) {
+						max = BasicUtility.Max(lastModified, max);
 						returnMax = true;
 					}
 				}
