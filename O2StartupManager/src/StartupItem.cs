@@ -78,13 +78,13 @@ namespace O2StartupManager
 
 		void SetNormalMode()
 		{
-			var vSrc = GetStartupFilePath();
-			var vDst = GetBackupFilePath();
+			var vStartupFile = GetStartupFilePath();
+			var vBackupFile = GetBackupFilePath();
 
 			// The backup is restored over the handler shortcut and then deleted, so the next load
 			// reads this item as Normal.
-			vDst.CopyTo(vSrc);
-			vDst.Delete();
+			vBackupFile.CopyTo(vStartupFile);
+			vBackupFile.Delete();
 		}
 
 		void SetUseO2HandlerMode()
