@@ -97,21 +97,21 @@ namespace O2StartupManager
 			// The original is copied before it is overwritten, so it survives as the backup.
 			vSrc.CopyTo(vDst);
 
-			string vPath;
-			int vIndex;
+			string vIconPath;
+			int vIconIndex;
 			using (var vShortcut = ShellLink.LoadFrom(vSrc)) {
-				vPath = vShortcut.IconPath;
-				vIndex = vShortcut.IconIndex;
+				vIconPath = vShortcut.IconPath;
+				vIconIndex = vShortcut.IconIndex;
 				// With no icon set, the target's icon is used, so the handler shortcut looks the
 				// same as the original.
-				if (vPath == "") vPath = vShortcut.ExpandedPath;
+				if (vIconPath == "") vIconPath = vShortcut.ExpandedPath;
 			}
 
 			using (var vShortcut = new ShellLink()) {
 				vShortcut.Path = owner.ExePath;
 				vShortcut.Arguments = GetLinkArg();
-				vShortcut.IconPath = vPath;
-				vShortcut.IconIndex = vIndex;
+				vShortcut.IconPath = vIconPath;
+				vShortcut.IconIndex = vIconIndex;
 				vShortcut.SaveTo(vSrc);
 			}
 		}
