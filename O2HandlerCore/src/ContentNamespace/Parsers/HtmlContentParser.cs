@@ -109,8 +109,8 @@ namespace O2Handler.ContentNamespace.Parsers
 			return content;
 		}
 		private const int MaxNameLength = 128;
-		private static Regex normalizeNameRegex1 = new Regex(@"[\r\n\t ]+", RegexOptions.Compiled);
-		private static Regex normalizeNameRegex2 = new Regex(@"^[\r\n\t \u3000]*(.*?)[\r\n\t \u3000]*$", RegexOptions.Compiled);
+		private static Regex whitespaceRunRegex = new Regex(@"[\r\n\t ]+", RegexOptions.Compiled);
+		private static Regex edgeWhitespaceRegex = new Regex(@"^[\r\n\t \u3000]*(.*?)[\r\n\t \u3000]*$", RegexOptions.Compiled);
 		/// <summary>
 		/// Returns null for tags without href, which leaves nothing open. Ids fall back to the
 		/// position, e.g. the fourth kept link gives "index:3".
@@ -145,8 +145,8 @@ namespace O2Handler.ContentNamespace.Parsers
 		{
 			// Runs of whitespace collapse to one space, then edge whitespace including the
 			// ideographic space is trimmed; the result is cut to 128 characters.
-			name = normalizeNameRegex1.Replace(name, " ");
-			name = normalizeNameRegex2.Replace(name, (m) => m.Groups[1].Value);
+			name = whitespaceRunRegex.Replace(name, " ");
+			name = edgeWhitespaceRegex.Replace(name, (m) => m.Groups[1].Value);
 			if (name.Length > MaxNameLength)
 			{
 				name = name.Substring(0, MaxNameLength);
