@@ -29,18 +29,18 @@ namespace O2Handler.Namespaces
 			// root as parent and an empty display name.
 			string uri = string.Empty;
 			NodeId parent = UriNs.NamespaceId;
-			var bindableUri2 = new BindableString(bindableUri);
+			var bindableString = new BindableString(bindableUri);
 
 			// resolve holde  ".."
 			try
 			{
-				uri = resolver.ExpandExpression(bindableUri2);
+				uri = resolver.ExpandExpression(bindableString);
 				if (Uri.IsWellFormedUriString(uri, UriKind.Absolute))
 				{
-					var achuri = new Uri(uri);
-					if (achuri.Segments.Length >= 2)
+					var absoluteUri = new Uri(uri);
+					if (absoluteUri.Segments.Length >= 2)
 					{
-						var srcSegment = achuri.Segments.Last();
+						var srcSegment = absoluteUri.Segments.Last();
 						Uri holder;
 
 						if (srcSegment.EndsWith("/"))
@@ -48,7 +48,7 @@ namespace O2Handler.Namespaces
 						else
 							holder = new Uri(".", UriKind.Relative);
 
-						parent = UriNs.UriToNodeId(new Uri(achuri, holder));
+						parent = UriNs.UriToNodeId(new Uri(absoluteUri, holder));
 					}
 				}
 			}
@@ -57,7 +57,7 @@ namespace O2Handler.Namespaces
 			}
 			// The id keeps the unexpanded bindable text, while the display name is the expanded
 			// URI.
-			return new UriNsNode(resolver, parent, UriNs.NamespaceId.CreateSubId(bindableUri), bindableUri2, uri);
+			return new UriNsNode(resolver, parent, UriNs.NamespaceId.CreateSubId(bindableUri), bindableString, uri);
 		}
 		#endregion class Factory
 
