@@ -42,7 +42,7 @@ namespace O2Handler.Components
 
             var handles = modules.Modules.ToList();
             var idtable = new Dictionary<Guid, ModuleManagerBase<IDataObjectImporter, DataObjectImporterInfo>.IModuleHandle>();
-            var list = new List<Edge<Guid>>();
+            var edges = new List<Edge<Guid>>();
 
             // A low level id gives an edge from this importer to that id, a high level id an edge
             // from that id to this importer.
@@ -53,13 +53,13 @@ namespace O2Handler.Components
                     // Every id referenced in an edge becomes a graph vertex; ids with no loaded
                     // importer stay null and are dropped below.
                     idtable[id] = null;
-                    list.Add(Edge.Make(handle.Info.Id, id));
+                    edges.Add(Edge.Make(handle.Info.Id, id));
                 }
 
                 foreach (var id in handle.Info.HighLevelIds)
                 {
                     idtable[id] = null;
-                    list.Add(Edge.Make(id, handle.Info.Id));
+                    edges.Add(Edge.Make(id, handle.Info.Id));
                 }
             }
 
@@ -70,7 +70,7 @@ namespace O2Handler.Components
                 idtable[handle.Info.Id] = handle;
             }
 
-            this.handlesList = Graph.Create(idtable.Keys, list)
+            this.handlesList = Graph.Create(idtable.Keys, edges)
                 .OrderByEdge()
                 .Select(i => i
                     .Select(j => idtable[j])
