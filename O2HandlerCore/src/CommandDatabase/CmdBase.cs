@@ -42,8 +42,8 @@ namespace O2Handler.CommandDatabase
 		/// <summary>
 		/// New items draw a fresh number from the database; search depth starts unlimited.
 		/// </summary>
-		protected CmdBase(CmdDB owner, CmdFolder parent, string name, FolderLevels folderLevel)
-			: this(owner, parent, owner.GetNewNO())
+		protected CmdBase(CmdDB db, CmdFolder parent, string name, FolderLevels folderLevel)
+			: this(db, parent, db.GetNewNO())
 		{
 			this.name = name;
 			this.folderLevel = folderLevel;
@@ -53,8 +53,8 @@ namespace O2Handler.CommandDatabase
 		/// <summary>
 		/// Loaded items keep the saved number, so ids stay stable across save and load.
 		/// </summary>
-		protected CmdBase(CmdDB owner, CmdFolder parent, CmdBaseXml data)
-			: this(owner, parent, data.No)
+		protected CmdBase(CmdDB db, CmdFolder parent, CmdBaseXml data)
+			: this(db, parent, data.No)
 		{
 			this.name = data.Name;
 			this.folderLevel = data.FolderLevel;

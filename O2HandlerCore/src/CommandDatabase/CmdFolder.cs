@@ -15,16 +15,16 @@ namespace O2Handler.CommandDatabase
 		readonly NotifyDictionary<long, CmdBase> items = new NotifyDictionary<long, CmdBase>();
 		readonly object lockObject = new object();
 
-		internal CmdFolder(CmdDB owner, CmdFolder parent, string name)
-			: base(owner, parent, name, FolderLevels.Base)
+		internal CmdFolder(CmdDB db, CmdFolder parent, string name)
+			: base(db, parent, name, FolderLevels.Base)
 		{
 			this.folders = items.Values.Make().NotifyOfType<CmdFolder>();
 
 			OnInit();
 		}
 
-		internal CmdFolder(CmdDB owner, CmdFolder parent, CmdFolderXml data)
-			: base(owner, parent, data)
+		internal CmdFolder(CmdDB db, CmdFolder parent, CmdFolderXml data)
+			: base(db, parent, data)
 		{
 			// Children are built with this folder as parent, so each adds itself to this folder
 			// through its own init step.
@@ -32,10 +32,10 @@ namespace O2Handler.CommandDatabase
 
 			// setup Items
 			foreach (var node in data.SubNodes)
-				new CmdNode(owner, this, node);
+				new CmdNode(db, this, node);
 
 			foreach (var folder in data.SubFolders)
-				new CmdFolder(owner, this, folder);
+				new CmdFolder(db, this, folder);
 
 			OnInit();
 		}

@@ -12,8 +12,8 @@ namespace O2Handler.CommandDatabase
 		/// <summary>
 		/// Nodes are always command level and start with the base link level.
 		/// </summary>
-		public CmdNode(CmdDB owner, CmdFolder parent, string name, NodeId linkTarget)
-			: base(owner, parent, name, FolderLevels.Command)
+		public CmdNode(CmdDB db, CmdFolder parent, string name, NodeId linkTarget)
+			: base(db, parent, name, FolderLevels.Command)
 		{
 			this.linkTarget = linkTarget;
 			this.linkLevel = LinkLevels.Base;
@@ -21,8 +21,8 @@ namespace O2Handler.CommandDatabase
 			OnInit();
 		}
 
-		public CmdNode(CmdDB owner, CmdFolder parent, CmdNodeXml data)
-			: base(owner, parent, data)
+		public CmdNode(CmdDB db, CmdFolder parent, CmdNodeXml data)
+			: base(db, parent, data)
 		{
 			// The saved link target is converted back into a node id.
 			this.linkTarget = data.LinkTarget.ToNodeId();
