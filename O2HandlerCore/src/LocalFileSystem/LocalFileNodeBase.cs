@@ -289,9 +289,9 @@ namespace O2Handler.LocalFileSystem
 		/// </summary>
 		override public INode Bind(NodeResolver resolver, INode[] arguments)
 		{
-			var lei = new BindableLocalFileExecuteInfo(resolver, this.ExecuteInfo);
-			lei = lei.Bind(arguments);
-			return new LocalFileExecuteNode(resolver, lei.ToLocalFileExecuteInfo());
+			var info = new BindableLocalFileExecuteInfo(resolver, this.ExecuteInfo);
+			info = info.Bind(arguments);
+			return new LocalFileExecuteNode(resolver, info.ToLocalFileExecuteInfo());
 		}
 	}
 }
