@@ -13,7 +13,7 @@ namespace O2Lib.UI {
 	/// commands.
 	/// </summary>
 	public abstract class KeywordUIBinder : IDisposable {
-		private KeySetEventHandler m;
+		private KeySetEventHandler cmdKeyDown;
 		public abstract void Dispose();
 		public abstract bool CanMultiSelect { get; set; }
 
@@ -29,7 +29,7 @@ namespace O2Lib.UI {
 			return new Binder<TUITabs, TOpCmdLine>(textBox, logic);
 		}
 
-		public event KeySetEventHandler CmdKeyDown { add { m += value; }		remove { m -= value; } }
+		public event KeySetEventHandler CmdKeyDown { add { cmdKeyDown += value; }		remove { cmdKeyDown -= value; } }
 
 		protected KeywordUIBinder() {
 		}
@@ -116,7 +116,7 @@ namespace O2Lib.UI {
 					var args = new KeySetEventArgs(KeySet.FromKeyEventArgs(e));
 					// Subscribers to CmdKeyDown get first say; the built-in commands run only if
 					// none set Handled.
-					if (m != null) m(this, args);
+					if (cmdKeyDown != null) cmdKeyDown(this, args);
 					e.Handled = args.Handled;
 
 					if (!e.Handled) {
