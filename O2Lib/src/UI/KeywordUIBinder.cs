@@ -132,13 +132,11 @@ namespace O2Lib.UI {
 					case ModifierKeys.Control:
 						switch (key.Key) {
 							case Key.Next:
-								var tabs1 = logic.UITabs;
-								tabs1.ActivateNextTab();
+								logic.UITabs.ActivateNextTab();
 								return true;
 
 							case Key.Prior:
-								var tabs2 = logic.UITabs;
-								tabs2.ActivatePrevTab();
+								logic.UITabs.ActivatePrevTab();
 								return true;
 
 							case Key.A:
