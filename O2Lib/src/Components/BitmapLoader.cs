@@ -25,8 +25,8 @@ namespace O2Lib.Components {
 
 		public static BitmapLoader Create(Uri uri) {
 			if (uri == null) throw new ArgumentNullException("uri");
-				var bitmap = BitmapDecoder.Create(uri, BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
-				return Create(bitmap);
+				var decoder = BitmapDecoder.Create(uri, BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
+				return Create(decoder);
 		}
 
 		public static BitmapLoader Create(Stream stream) {
