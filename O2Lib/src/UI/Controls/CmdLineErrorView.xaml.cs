@@ -35,11 +35,11 @@ namespace O2Lib.UI.Controls
             where TUITabs : UITabs<TOpCmdLine>
             where TOpCmdLine : OpCmdLine<CmdLine>, IUITab
         {
-            var t = new CmdLineErrorView(main);
+            var view = new CmdLineErrorView(main);
             // The view subscribes to logic.Error and never unsubscribes, so the logic keeps the
             // view alive.
-            logic.Error += t.logic_Error;
-            return t;
+            logic.Error += view.logic_Error;
+            return view;
         }
 
         void logic_Error(object sender, MessageEventArgs e)

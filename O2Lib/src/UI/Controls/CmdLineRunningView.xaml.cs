@@ -65,13 +65,13 @@ namespace O2Lib.UI.Controls
         /// </summary>
         private static void OnRectAngleChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var t = (CmdLineRunningView) d;
+            var view = (CmdLineRunningView) d;
 
             var angle = ((double) e.NewValue - Math.PI / 2); // -PI/2 ~ PI /2
-            var x = 0.5 + (Math.Sin(angle) + 1) / 2 * (t.size - 1);
+            var x = 0.5 + (Math.Sin(angle) + 1) / 2 * (view.size - 1);
 
-            t.point_LT.StartPoint = new Point(x, x);
-            t.point_RB.Point = new Point(t.size - x, t.size - x);
+            view.point_LT.StartPoint = new Point(x, x);
+            view.point_RB.Point = new Point(view.size - x, view.size - x);
         }
 
         public bool Running
