@@ -132,11 +132,11 @@ namespace O2Lib.UI {
 				}
 			}
 
-			var r = listView.SelectedIndex;
-			if (r != -1) {
+			var selectedIndex = listView.SelectedIndex;
+			if (selectedIndex != -1) {
 				// Focus moves to the clicked row only when the selection changed here, and without
 				// scrolling the list.
-				if (updated) listUI.FocusAt(ListUIFocusAtFlag.NoScroll | ListUIFocusAtFlag.Touch, r);
+				if (updated) listUI.FocusAt(ListUIFocusAtFlag.NoScroll | ListUIFocusAtFlag.Touch, selectedIndex);
 
 			}
 		}
