@@ -66,10 +66,10 @@ namespace O2Lib.UI
         /// </summary>
         public static void UpdateSource(DependencyObject element)
         {
-            var t = FocusManager.GetFocusedElement(element) as TextBox;
-            if (t != null)
+            var textBox = FocusManager.GetFocusedElement(element) as TextBox;
+            if (textBox != null)
             {
-                var binding = t.GetBindingExpression(TextBox.TextProperty);
+                var binding = textBox.GetBindingExpression(TextBox.TextProperty);
                 if (binding != null)
                     binding.UpdateSource();
             }
