@@ -65,7 +65,7 @@ namespace O2Lib.Components
                         callback.Invoke(NullT<TValue>.Null, true);
                     else
                     {
-                        var loader = DoQuery(arg, value =>
+                        var query = DoQuery(arg, value =>
                             {
                                 if (value.HasValue)
                                 {
@@ -77,8 +77,8 @@ namespace O2Lib.Components
                                 }
                                 callback.Invoke(value, true);
                             }, level);
-                        if (loader != null)
-                            cancel.AddCallback(loader.Cancel);
+                        if (query != null)
+                            cancel.AddCallback(query.Cancel);
                     }
                 }, level);
             return cancel;
