@@ -53,7 +53,6 @@ namespace O2Lib
 				// The any-namespace mark makes the whole extension apply to every namespace.
 				foreach (var attribute in type.GetCustomAttributes(typeof(NodeExtensionNamespaceAnyAttribute), false))
 				{
-					var _attribute = ((NodeExtensionNamespaceAnyAttribute)attribute);
 					nsListBuilder.AddAny();
 				}
 

@@ -173,7 +173,7 @@ namespace O2Lib {
 				return false;
 			}
 
-			return this.Equals((NodeId)obj);
+			return this.Equals(other);
 		}
 
 		/// <summary>
