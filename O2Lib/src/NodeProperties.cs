@@ -803,7 +803,6 @@ namespace O2Lib
         public static string ResolveText(this NodeProperties.IDef def, NodeResolver resolver, INode node)
         {
             if (def == null) throw new ArgumentNullException("def");
-            if (def == null) throw new ArgumentNullException("def");
             if (resolver == null) throw new ArgumentNullException("resolver");
 
             while (true)
