@@ -36,9 +36,7 @@ namespace O2Lib
 			}
 
 			DefByMethod defByMethod;
-			foreach (MethodInfo method in typeof(T).GetMethods(
-				BindingFlags.Instance | BindingFlags.Static |
-				BindingFlags.Public | BindingFlags.NonPublic))
+			foreach (MethodInfo method in typeof(T).GetMethods(BINDING_FLAGS))
 			{
 				if (DefByMethod.Create(method, out defByMethod))
 				{
