@@ -151,27 +151,27 @@ namespace O2Lib
 			{
 				// The no-parameter and resolver-only builders capture nothing, so one shared
 				// instance serves every method.
-				if (pb1 == null)
-					pb1 = (NodeResolver resolver, INode[][] arguments, out object[] parameters) =>
+				if (noParameterBuilder == null)
+					noParameterBuilder = (NodeResolver resolver, INode[][] arguments, out object[] parameters) =>
 					{
 						parameters = new object[0];
 						// With no parameters, a call that passes any arguments does not match this
 						// overload.
 						return (arguments.Length == 0);
 					};
-				return pb1;
+				return noParameterBuilder;
 			}
 			
 			bool useNodeResolver = (paramList[0].ParameterType == typeof(NodeResolver));
 			if (useNodeResolver && (paramList.Length == 1))
 			{
-				if (pb2 == null)
-					pb2 = (NodeResolver resolver, INode[][] arguments, out object[] parameters) =>
+				if (resolverOnlyBuilder == null)
+					resolverOnlyBuilder = (NodeResolver resolver, INode[][] arguments, out object[] parameters) =>
 					{
 						parameters = new object[] { resolver };
 						return (arguments.Length == 0);
 					};
-				return pb2;
+				return resolverOnlyBuilder;
 			}
 
 			int argumentOffset = (useNodeResolver) ? 1 : 0;
@@ -196,11 +196,11 @@ namespace O2Lib
 			for (; argumentOffset < paramList.Length; argumentOffset++)
 			{
 				var t = paramList[argumentOffset].ParameterType;
-				var a = ArgumentDef.FindByType(t);
+				var def = ArgumentDef.FindByType(t);
 
-				if (!a.HasValue)
+				if (!def.HasValue)
 					return null;
-				defs.Add(a.Value);
+				defs.Add(def.Value);
 			}
 			// Each remaining parameter takes one argument list; for example (NodeResolver, string,
 			// INode) needs exactly 2 lists.
@@ -230,8 +230,8 @@ namespace O2Lib
 			return result;
 		}
 
-		static ParameterBuilder pb1;
-		static ParameterBuilder pb2;
+		static ParameterBuilder noParameterBuilder;
+		static ParameterBuilder resolverOnlyBuilder;
 
 		internal static bool IsValidReturnType(NodeMethodModes mode, Type type)
 		{
@@ -371,17 +371,17 @@ namespace O2Lib
 		readonly MethodInfo method;
 		readonly NodeMethodHelper.ParameterBuilder builder;
 
-		NodeMethodDef(string name, MethodInfo method, NodeMethodAttribute a)
+		NodeMethodDef(string name, MethodInfo method, NodeMethodAttribute attribute)
 		{
 			this.name = name;
 			this.method = method;
-			attribute = a;
+			this.attribute = attribute;
 
 			// Bad signatures throw here, while the per-type cache is being built, instead of when
 			// a call is made.
-			if (!NodeMethodHelper.IsValidReturnType(a.MethodMode, method.ReturnType))
+			if (!NodeMethodHelper.IsValidReturnType(attribute.MethodMode, method.ReturnType))
 				throw new Exception("戻り値の型が不正です。");
-			if (a.MethodMode == NodeMethodModes.Link)
+			if (attribute.MethodMode == NodeMethodModes.Link)
 			{
 				// Link methods are invoked with no arguments, so any parameters are rejected.
 				if (method.GetParameters().Length > 0)
@@ -418,12 +418,12 @@ namespace O2Lib
 			// A single NodeId is wrapped in a one-element array; any other result, including null,
 			// gives null.
 			var value = method.Invoke(target, null);
-			var v1 = (value as NodeId);
-			if (v1 != null)
-				return new NodeId[] { v1 };
-			var v2 = (value as NodeId[]);
-			if (v2 != null)
-				return v2;
+			var id = value as NodeId;
+			if (id != null)
+				return new NodeId[] { id };
+			var ids = value as NodeId[];
+			if (ids != null)
+				return ids;
 			return null;
 		}
 
