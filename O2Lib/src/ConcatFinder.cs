@@ -59,14 +59,14 @@ namespace O2Lib
 
 		protected override IFinder ApplyImpl( Func< IFinder, IFinder > apply )
 		{
-			var a = this.first.Apply( apply );
-			var b = this.next.Apply( apply );
+			var first = this.first.Apply( apply );
+			var next = this.next.Apply( apply );
 			// Null means neither side changed, so the caller can keep this instance; when one side
 			// changed, the other keeps its old finder.
-			if( a == null && b == null ) return null;
-			a = a ?? this.first;
-			b = b ?? this.next;
-			return new ConcatFinder( a, b );
+			if( first == null && next == null ) return null;
+			first = first ?? this.first;
+			next = next ?? this.next;
+			return new ConcatFinder( first, next );
 		}
 
 		private readonly IFinder first;

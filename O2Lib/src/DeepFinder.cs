@@ -147,9 +147,9 @@ namespace O2Lib
             count = 0;
             while (targetsCurrent.Count != 0 && count <= this.config.UsePriorityNodeCount && targetsSearch.Count <= this.config.UsePriorityFolderCount)
             {
-                foreach (var _ in this.Cycle(time, targetsCurrent, targetsNext, targetsSearch, null))
+                foreach (var nodeCount in this.Cycle(time, targetsCurrent, targetsNext, targetsSearch, null))
                 {
-                    count += _;
+                    count += nodeCount;
                     yield return Empty;
                 }
                 BasicUtility.Swap(ref targetsCurrent, ref targetsNext);
@@ -163,18 +163,18 @@ namespace O2Lib
             // deeper-priority children are all queued as they are found.
             while (targetsCurrent.Count != 0)
             {
-                var target2 = targetsCurrent.Dequeue();
-                targetsSearch.Add(target2.Target);
+                var current = targetsCurrent.Dequeue();
+                targetsSearch.Add(current.Target);
                 foreach (var items in this.selector.Search(targetsSearch, keyword)) yield return items;
                 targetsSearch.Clear();
 
-                if (target2.SearchDepth > 1)
+                if (current.SearchDepth > 1)
                 {
-                    foreach (var node in target2.Target.Folder.Nodes)
+                    foreach (var node in current.Target.Folder.Nodes)
                     {
-                        TargetFolder target3;
-                        var level = this.GetSubTarget(target2, node, time, out target3);
-                        if (level <= FolderLevels.Normal) targetsCurrent.Enqueue(target3);
+                        TargetFolder subTarget;
+                        var level = this.GetSubTarget(current, node, time, out subTarget);
+                        if (level <= FolderLevels.Normal) targetsCurrent.Enqueue(subTarget);
                     }
                 }
             }

@@ -117,8 +117,8 @@ namespace O2Lib
 		public FinderResultXml ToXml()
 		{
 			List<NodeIdXml> nodes = new List<NodeIdXml>();
-			for (FinderResult los = this; los != null; los = los.Parent)
-				nodes.Add(los.Node.Id.ToXml());
+			for (FinderResult item = this; item != null; item = item.Parent)
+				nodes.Add(item.Node.Id.ToXml());
 			nodes.Reverse();
 			return new FinderResultXml
 			{

@@ -56,12 +56,12 @@ namespace O2Lib
         {
             List<FinderResult> items = new List<FinderResult>();
 
-            foreach (var l in finder.Find(target, time, keyword))
+            foreach (var batch in finder.Find(target, time, keyword))
             {
                 // Yields an empty batch per inner batch so callers see progress before the full
                 // sort is ready.
                 yield return EmptyArray<FinderResult>.Default;
-                items.AddRange(l);
+                items.AddRange(batch);
             }
 
             // The sort needs every result, so the sorted output comes only as the last batch,
