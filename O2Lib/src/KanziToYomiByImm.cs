@@ -34,16 +34,16 @@ namespace O2Lib{
 
 					AsyncInput(proc.StandardInput, inputs);
 
-					var tmp = new List<string>();
+					var readings = new List<string>();
 					while(true){
-						var s = proc.StandardOutput.ReadLine();
+						var line = proc.StandardOutput.ReadLine();
 						// Stops at end of output, or at the first empty line once every input has
 						// a line, so empty readings before that count are kept.
-						if(s == null || (tmp.Count == inputs.Length && s.Length == 0)) break;
-						tmp.Add(s);
+						if(line == null || (readings.Count == inputs.Length && line.Length == 0)) break;
+						readings.Add(line);
 					}
 
-					return tmp.ToArray();
+					return readings.ToArray();
 				}finally{
 					// Closes the output before waiting a second, and kills the helper if it is
 					// still running then.

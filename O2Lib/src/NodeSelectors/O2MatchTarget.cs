@@ -20,11 +20,11 @@ namespace O2Lib.NodeSelectors
             if (keyword.Length == 0) throw new ArithmeticException();
 
             var text = new char[keyword.Length];
-            var s = new bool[keyword.Length];
+            var isHeads = new bool[keyword.Length];
             keyword.CopyTo(0, text, 0, keyword.Length);
             // ToCharType takes the character by ref and can rewrite it in text.
             var prev = KeywordUtility.ToCharType(ref text[0]);
-            s[0] = true;
+            isHeads[0] = true;
             for (int index = 1; index < keyword.Length; index++)
             {
                 var current = KeywordUtility.ToCharType(ref text[index]);
@@ -34,15 +34,15 @@ namespace O2Lib.NodeSelectors
                 if (prev == current || current == KeywordUtility.CharType.Other ||
                     (current == KeywordUtility.CharType.AlphaLower && prev == KeywordUtility.CharType.AlphaUpper))
                 {
-                    s[index] = false; ;
+                    isHeads[index] = false;
                 }
                 else
                 {
-                    s[index] = true;
+                    isHeads[index] = true;
                 }
                 prev = current;
             }
-            return new O2MatchTarget(text, s);
+            return new O2MatchTarget(text, isHeads);
         }
 
         public O2MatchTarget(IList<char> text, IList<bool> isHeads)

@@ -42,19 +42,19 @@ namespace O2Lib.NodeSelectors
 
 			for (int i = 0; i < nodes.Length; i++) { names[i] = nodes[i].Name; }
 
-			string[] tmp = names;
+			string[] readings = names;
 			// A failed reading conversion falls back to the original names.
-			try { tmp = kanziToYomi.ToYomi(tmp); } catch { }
-			tmp = kanaToAlpha.ToAlpha(tmp);
+			try { readings = kanziToYomi.ToYomi(readings); } catch { }
+			readings = kanaToAlpha.ToAlpha(readings);
 
-			for (int i = 0; i < tmp.Length; i++)
+			for (int i = 0; i < readings.Length; i++)
 			{
 				// Names that the conversion leaves unchanged are blanked, so they are not matched
 				// a second time by reading.
-				if (names[i] == tmp[i]) { tmp[i] = string.Empty; }
+				if (names[i] == readings[i]) { readings[i] = string.Empty; }
 			}
 
-			return new SkipMatchTable(tmp);
+			return new SkipMatchTable(readings);
 		}
 	}
 }
