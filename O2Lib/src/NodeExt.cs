@@ -8,9 +8,9 @@ namespace O2Lib
 		public static INode GetSubNodeByName(this INode node, string name, DateTime time)
 		{
 			// A node with its own name lookup is used directly and the folder scan is skipped.
-			var f = node as ISubNodeLookupByName;
-			if (f != null)
-				return f.GetSubNodeByName(name, time);
+			var lookup = node as ISubNodeLookupByName;
+			if (lookup != null)
+				return lookup.GetSubNodeByName(name, time);
 
 			if (node.FolderLevel <= FolderLevels.Normal)
 			{

@@ -222,29 +222,29 @@ namespace O2Lib
 			readonly MethodInfo method;
 			readonly NodePropertyAttribute attribute;
 
-			public static bool Create(MethodInfo property, out DefByMethod def)
+			public static bool Create(MethodInfo method, out DefByMethod def)
 			{
 				def = new DefByMethod();
-				NodePropertyAttribute attribute = GetNodePropertyAttribute(property);
+				NodePropertyAttribute attribute = GetNodePropertyAttribute(method);
 				if (attribute == null)
 					return false;
 
 				// Methods must look like bool TryGet(out value); anything else is reported and
 				// ignored.
-				if (property.ReturnType != typeof(bool))
+				if (method.ReturnType != typeof(bool))
 				{
 					Trace.Fail("プロパティ取得メソッドの戻り値がbool型以外です。");
 					return false;
 				}
 
-				ParameterInfo[] ps = property.GetParameters();
+				ParameterInfo[] ps = method.GetParameters();
 				if (ps.Length != 1 || !ps[0].IsOut)
 				{
 					Trace.Fail("プロパティ取得メソッドの引数は一つの出力引数でなければなりません。");
 					return false;
 				}
 
-				def = new DefByMethod(property, attribute);
+				def = new DefByMethod(method, attribute);
 				return true;
 			}
 

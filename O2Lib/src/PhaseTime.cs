@@ -33,11 +33,11 @@ namespace O2Lib
 		/// <returns>Tick の差。ゼロの場合は終了した。</returns>
 		public long Next()
 		{
-			DateTime@this = DateTime.UtcNow;
+			DateTime now = DateTime.UtcNow;
 			// The step is capped at what remains, so the steps add up exactly to the span set in
 			// SetEnd.
-			TimeSpan delta = BasicUtility.Min(@this - this.prev, this.left);
-			this.prev = @this;
+			TimeSpan delta = BasicUtility.Min(now - this.prev, this.left);
+			this.prev = now;
 			this.left -= delta;
 			return delta.Ticks;
 		}
