@@ -176,8 +176,8 @@ namespace O2Lib {
 
 				// Inside <...> literal text also stops at ">", which ends the sub-template.
 				var subPart1 = (FromRegexEx("[^{>]+") | FromStringEx("{{", "{")).Select<ISubPart>(i => StringPart.FromString(i));
-				var sunArgPart = "{" + FromRegexEx("[^}]*").Select(CreateSubArgPart) + "}";
-				var subPart = subPart1 | sunArgPart;
+				var subArgPart = "{" + FromRegexEx("[^}]*").Select(CreateSubArgPart) + "}";
+				var subPart = subPart1 | subArgPart;
 
 				var subPartArray = subPart.Repeat(0, int.MaxValue).Select(i => i.ToArray());
 

@@ -60,13 +60,13 @@ namespace O2Lib
 		struct Result
 		{
 			readonly FinderResult result;
-			readonly TPriority proprity;
+			readonly TPriority priority;
 			readonly int index;
 
 			public Result(FinderResult parent, InternalResult result, int index)
 			{
 				this.result = new FinderResult(parent, result.Result);
-				proprity = result.Priority;
+				priority = result.Priority;
 				this.index = index;
 			}
 
@@ -76,7 +76,7 @@ namespace O2Lib
 
 				return (l, r) =>
 				{
-					int result = comp(l.proprity, r.proprity);
+					int result = comp(l.priority, r.priority);
 					if (result != 0) { return result; }
 
 					// Equal priorities fall back to the index, which makes the sort stable even
