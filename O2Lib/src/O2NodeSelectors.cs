@@ -22,7 +22,7 @@ namespace O2Lib
 		/// </summary>
 		None,
 
-		// Other names used across the parts for the levels above (same value, same meaning).
+		// Other names for the levels above (same value, same meaning).
 		FulltextSearch = Light,		// offered for folders searched through with the current one
 		UnderFolderMax1 = Light,	// the shallow levels: at most Light
 		NameSearch = Normal,		// folders whose nodes are searched by name
@@ -110,7 +110,7 @@ namespace O2Lib
 		MethodFactory,
 		Link,
 
-		// Other names used across the parts (same value as the mode that runs the method the
+		// Other names (same value as the mode that runs the method the
 		// way its body needs).
 		Auto = SyncMethod,			// Exit, ShowConfigWindow: windows, on the main thread
 		Default = SyncMethod,
@@ -149,7 +149,7 @@ namespace O2Lib
 		Normal,
 		Heavy,
 
-		// Other names used across the parts (same value, same meaning). A link is followed when
+		// Other names for the values above (same value, same meaning). A link is followed when
 		// its level is at most the level asked for.
 		PureLink = Pure,
 		Plain = Normal,				// the usual level of a command (the default in the command list)

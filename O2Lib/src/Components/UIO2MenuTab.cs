@@ -38,7 +38,7 @@ namespace O2Lib.Components
         FirstPartAndKeyword,
         OpCmdLine,
 
-        // Other names used across the parts (same value, same meaning). The key-command table
+        // Other names for the values above (same value, same meaning). The key-command table
         // combines Nothing, Subject, Selection, InputText and ClipboardText with |, so those
         // carry the bits that give the mode meant: Subject | Selection = Target,
         // Subject | InputText = TargetAndNodes, Subject | ClipboardText =
@@ -71,7 +71,7 @@ namespace O2Lib.Components
         Enter,
         Remove,
 
-        // Other names used across the parts (same value, same meaning).
+        // Other names for the values above (same value, same meaning).
         Dont = None,
         NonRecord = None,
         Default = None,
